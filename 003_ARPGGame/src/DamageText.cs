@@ -1,6 +1,5 @@
 #region Using Statements
 
-using Combat;
 
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Dynamics.Contacts;

@@ -5,7 +5,6 @@ using DortaZa;
 using DortaZa.Drawing;
 using DortaZa.Networking;
 using DortaZa.WorldObjects.ScriptNodes;
-using ARPGGame.WorldObjects;
 using ARPGGame.Menus;
 using OpenTK;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Drawing;
 using DortaZa;
-using DortaZa.Graphics;
 using OpenTK;
 using OpenTK.Graphics;
 using DortaZa.WorldObjects;

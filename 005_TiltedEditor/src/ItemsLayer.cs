@@ -3,18 +3,11 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using DebugView;
-using tiltedphysics;
 using OpenTK;
-using Steamworks;
 using TiltedEditor.Layers;
-using TiltedEditor.Operations;
-using TiltedEditor.Selectors;
 using DortaZa;
 using DortaZa.Drawing;
-using DortaZa.Screens;
 using DortaZa.WorldObjects;
-using DortaZa.WorldObjects.InteractiveObjects;
 using DortaZa.WorldObjects.WorldObjectProducers;
 
 namespace TiltedEditor {

@@ -2,7 +2,6 @@ using FarseerPhysics.Dynamics;
 using OpenTK;
 using System;
 using System.Linq;
-using DortaZa.NetWorking;
 using DortaZa.WorldObjects;
 
 namespace DortaZa {

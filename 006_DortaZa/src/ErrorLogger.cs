@@ -1,10 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
-using DortaZa.TGUI;
-using DortaZa.TGUI.Controls;
 using DortaZa.Drawing;
 using DortaZa.WorldObjects;
-using DortaZa.Network;
 
 namespace DortaZa
 {

@@ -1,6 +1,5 @@
 using OpenTK;
 using DortaZa.Drawing;
-using DortaZa.Util;
 using DortaZa.WorldObjects;
 
 namespace DortaZa

@@ -4,12 +4,8 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using DortaZa.Drawing;
-using DortaZa.Network;
-using DortaZa.TGUI.Controls;
-using DortaZa.Util;
 using DortaZa.WorldObjects;
 using OpenTK;
-using Lidgren.Network;
 
 namespace DortaZa
 {

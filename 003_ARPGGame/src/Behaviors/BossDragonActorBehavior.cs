@@ -9,7 +9,6 @@ using DortaZa.Audio;
 using DortaZa.WorldObjects.ScriptNodes;
 using OpenTK;
 using DortaZa.Networking;
-using DortaZa.WorldObjects.WorldObjectData;
 using ARPGGame.Behaviors.Players;
 using DortaZa.WorldObjects.WorldObjectProducers;
 using ARPGGame.Behaviors;

@@ -7,7 +7,6 @@ using DortaZa.WorldObjects;
 using OpenTK;
 using DortaZa.WorldObjects.WorldObjectProducers;
 using DortaZa.Audio;
-using DortaZa.Sprites;
 using ARPGGame.Behaviors;
 using DortaZa.Networking;
 

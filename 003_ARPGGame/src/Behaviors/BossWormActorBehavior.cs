@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using DortaZa;
 using DortaZa.Audio;
 using DortaZa.Networking;
-using DortaZa.TextElements;
 using DortaZa.WorldObjects;
 using DortaZa.WorldObjects.ScriptNodes;
 using DortaZa.WorldObjects.WorldObjectProducers;

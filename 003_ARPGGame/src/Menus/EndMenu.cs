@@ -4,7 +4,6 @@ using DortaZa;
 using DortaZa.Networking;
 using ARPGGame.GUI;
 using ARPGGame.Networking;
-using ARPGGame.Save;
 
 namespace ARPGGame.Menus {
     /// <summary>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using DortaZa;
 using ARPGGame.GUI;
-using ARPGGame.Save;
 using System;
 
 namespace ARPGGame.Menus {

@@ -1,10 +1,8 @@
 using System;
 using ARPGGame.GUI;
-using ARPGGame.Network;
 using DortaZa;
 using DortaZa.Audio;
 using DortaZa.Drawing;
-using DortaZa.SteamManager;
 
 namespace ARPGGame.Menus {
     /// <summary>

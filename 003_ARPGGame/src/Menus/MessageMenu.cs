@@ -1,5 +1,4 @@
 using System;
-using ARPGGame.GUI.Source;
 using DortaZa;
 using ARPGGame.GUI;
 using ARPGGame.ScriptNodes;

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Xml.Linq;
 using System.IO;
 using DortaZa;
-using DortaZa.GUI;
-using DortaZa.Input;
 using DortaZa.Audio;
 using DortaZa.Networking;
 using ARPGGame.GUI;

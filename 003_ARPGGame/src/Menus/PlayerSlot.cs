@@ -1,12 +1,4 @@
-using Tilted.Math;
-using Tilted.Graphics;
 
-using Game;
-using Game.Entities;
-using Game.TheGame;
-using Game.EntityComponents;
-using Game.Networking;
-using Game.Networking.Messages;
 
 namespace ARPGGame.Menus
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ARPGGame.GUI.Source;
 using DortaZa;
 using ARPGGame.GUI;
 using System.Globalization;

@@ -3,7 +3,6 @@ using OpenTK;
 using DortaZa;
 using DortaZa.Networking;
 using DortaZa.WorldObjects;
-using DortaZa.GUI;
 
 namespace ARPGGame.Networking
 {

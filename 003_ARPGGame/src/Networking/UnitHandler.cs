@@ -1,4 +1,3 @@
-using ARPGGame.Activities;
 using ARPGGame.Behaviors;
 using ARPGGame.Behaviors.Enemies.Composite;
 using ARPGGame.Behaviors.Players;

@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using DortaZa;
 using DortaZa.WorldObjects;
-using DortaZa.WorldObjects.Interactable;
 using DortaZa.WorldObjects.ScriptNodes;
 using DortaZa.WorldObjects.WorldObjectProducers;
 

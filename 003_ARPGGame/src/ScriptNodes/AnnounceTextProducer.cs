@@ -1,5 +1,3 @@
-using ARPGGame.Hud;
-using ARPGGame.ScriptNodes.Quests;
 using DortaZa;
 using DortaZa.WorldObjects;
 using DortaZa.WorldObjects.ScriptNodes;

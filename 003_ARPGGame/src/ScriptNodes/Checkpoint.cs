@@ -1,10 +1,8 @@
 using DortaZa;
 using DortaZa.WorldObjects;
-using DortaZa.WorldObjects.Enemies;
 using DortaZa.WorldObjects.ScriptNodes;
 using DortaZa.Networking;
 using ARPGGame.WorldItemBehaviors;
-using DortaZa.Objects.Behaviors;
 
 namespace ARPGGame.ScriptNodes
 {

@@ -1,8 +1,6 @@
 using DortaZa;
 using DortaZa.WorldObjects;
-using DortaZa.WorldObjects.Enemies;
 using DortaZa.WorldObjects.ScriptNodes;
-using DortaZa.Objects.Behaviors;
 
 namespace ARPGGame.ScriptNodes
 {

@@ -1,9 +1,4 @@
 using DortaZa;
-using DortaZa.Graphics;
-using DortaZa.Input;
-using DortaZa.Physics;
-using DortaZa.UI;
-using DortaZa.Util;
 using DortaZa.WorldObjects;
 using DortaZa.WorldObjects.ScriptNodes;
 

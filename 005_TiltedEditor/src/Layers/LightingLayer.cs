@@ -4,17 +4,10 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using DebugView;
-using tiltedphysics;
 using OpenTK;
-using Steamworks;
-using TiltedEditor.Operations;
-using TiltedEditor.Selectors;
 using DortaZa;
 using DortaZa.Drawing;
-using DortaZa.Screens;
 using DortaZa.WorldObjects;
-using DortaZa.WorldObjects.InteractiveObjects;
 using DortaZa.WorldObjects.WorldObjectProducers;
 using Color = DortaZa.Color;
 

@@ -10,13 +10,9 @@ using System.Collections;
 
 using DortaZa;
 using DortaZa.Drawing;
-using DortaZa.Drawing.Widgets;
-using DortaZa.Drawing.Text;
-using Hammerwatch;
 using DortaZa.WorldObjects.WorldObjectProducers;
 using DortaZa.WorldObjects;
 using DortaZa.WorldObjects.ScriptNodes;
-using DortaZa.Drawing.Widgets.LayoutEntries;
 using Color = DortaZa.Color;
 
 namespace TiltedEditor.Layers

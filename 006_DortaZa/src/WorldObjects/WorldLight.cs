@@ -1,7 +1,6 @@
 using FarseerPhysics.Dynamics;
 using OpenTK;
 using System.Drawing;
-using DortaZa.NetWorking;
 
 namespace DortaZa.WorldObjects {
 	/// <summary>

@@ -4,7 +4,6 @@ using ARPGGame.Behaviors.Players;
 using OpenTK;
 using System;
 using ARPGGame.Behaviors.Players.Warlock;
-using ARPGGame.Scriptables;
 using System.Collections.Generic;
 using System.Globalization;
 

@@ -1,5 +1,3 @@
-using DortaZa.EditorInterface;
-using DortaZa.NetWorking;
 using DortaZa.WorldObjects.ScriptNodes;
 
 

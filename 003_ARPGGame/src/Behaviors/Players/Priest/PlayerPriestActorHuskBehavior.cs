@@ -1,4 +1,3 @@
-using ARPGGame.Behaviors.Projectile;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Factories;
 using OpenTK;

@@ -10,7 +10,6 @@ using OpenTK;
 using DortaZa;
 using DortaZa.Audio;
 using DortaZa.Networking;
-using DortaZa.Scripting;
 using DortaZa.WorldObjects;
 using DortaZa.WorldObjects.WorldObjectProducers;
 

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using ARPGGame.Utilities;
 using OpenTK;
 using DortaZa;
 using DortaZa.Audio;
-using DortaZa.Worlds;
 using DortaZa.WorldObjects;
 
 namespace ARPGGame.Behaviors.Players.Wizard

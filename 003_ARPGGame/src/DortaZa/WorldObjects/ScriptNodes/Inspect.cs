@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using DortaZa.Networking;
-using DortaZa.ScreenWidgets;
 using DortaZa.WorldObjects.ScriptNodes;
 using ARPGGame.GUI;
 
