@@ -25,6 +25,7 @@ namespace ARPGGame
 
         IntPtr sdlWindow;
         IntPtr glContext;
+        GraphicsContext graphicsContext;
 
         /// <summary>
         /// Reading the cursor never changes it; setting it only hides the cursor when HideCursor is
@@ -156,9 +157,9 @@ namespace ARPGGame
             SDL.SDL_DisableScreenSaver();
             glContext = SDL.SDL_GL_CreateContext(sdlWindow);
 
-            // OpenTK needs a current context before GL.LoadAll can load the GL entry points.
-            GraphicsContext.CurrentContext = glContext;
-            GL.LoadAll();
+            // OpenTK adopts SDL's context and loads the GL entry points through SDL.
+            graphicsContext = new GraphicsContext(new OpenTK.ContextHandle(glContext), SDL.SDL_GL_GetProcAddress, () => new OpenTK.ContextHandle(SDL.SDL_GL_GetCurrentContext()));
+            graphicsContext.LoadAll();
 
             // Fullscreen was false while the window was built, so this assignment is what switches
             // it to desktop fullscreen.

@@ -914,6 +914,8 @@ namespace ARPGGame
                         mapObs.Update(ms);
                     using (Profiler.Profiler.ProfileScope("ParticleSystem.Update"))
                         particleSystem.Update(ms);
+                    physics.BeginStep(ms);
+                    physics.FinishStep();
                     using (Profiler.Profiler.ProfileScope("WorldNode.Update"))
                         world.Update(ms);
                     using (Profiler.Profiler.ProfileScope("WorldNode.UpdateFinalize"))

@@ -193,7 +193,7 @@ namespace ARPGGame
 
         public void KeyDown(SDL.SDL_KeyboardEvent evt)
         {
-            Keys key = evt.keysym.scancode;
+            Keys key = (Keys)evt.keysym.scancode;
             // If the menu is visible and esc is pressed, dispose the menu
             if (this.IsActive && key == Keys.Escape)
             {
@@ -565,7 +565,7 @@ namespace ARPGGame
 
                         // With no argument this defaults to player 0. A non-numeric or
                         // out-of-range index throws, and the catch below reports it.
-                        GameBase.Instance.SetMenu(MenuType.DIALOG, game.game.Players[input]);
+                        GameBase.Instance.SetMenu(MenuType.SHOP, game.game.Players[input]);
                         break;
                     case "save":
                         StringBuilder file = new StringBuilder();

@@ -1,6 +1,7 @@
 using FarseerPhysics.Dynamics;
 using System.Drawing;
 using DortaZa;
+using Color = DortaZa.Color;
 using DortaZa.WorldObjects;
 using OpenTK;
 

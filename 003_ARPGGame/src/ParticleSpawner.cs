@@ -2,6 +2,7 @@ using FarseerPhysics.Dynamics;
 using System;
 using System.Drawing;
 using DortaZa;
+using Color = DortaZa.Color;
 using DortaZa.WorldObjects;
 using OpenTK;
 
@@ -123,7 +124,7 @@ namespace ARPGGame
             get { return null; }
         }
 
-        public override System.Drawing.Color SpriteColor
+        public override Color SpriteColor
         {
             get { return Color.White; }
         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using OpenTK;
+using Color = DortaZa.Color;
 
 namespace ARPGGame
 {

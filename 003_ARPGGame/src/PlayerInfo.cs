@@ -445,7 +445,7 @@ namespace ARPGGame
 
 		public static PlayerInfo Load(DortaZa.SValue data, SharedPlayerInfo sharedInfo, int controlId, int peerId, bool localPlayer)
 	   	{
-			if (data.Type != DortaZa.SValueType.OBJECT)
+			if (data.Type != DortaZa.SValueType.Object)
 				return null;
 
 			// Set before the money assignment below so restored money is not counted as earned.
@@ -469,11 +469,11 @@ namespace ARPGGame
 			info.Disconnected = o.Get("disconnected").GetBoolean();
 			var deaths = o.Get("deaths");
 			// Deaths is optional in a save; when absent it stays 0.
-			if (deaths.Type == DortaZa.SValueType.INTEGER)
+			if (deaths.Type == DortaZa.SValueType.Integer)
 				info.Deaths = deaths.GetInteger();
 
 			var powerups = o.Get("upgrade-powerups");
-			if (powerups.Type == DortaZa.SValueType.OBJECT)
+			if (powerups.Type == DortaZa.SValueType.Object)
 				sharedInfo.UpgradePowerups = powerups.GetObject();
 
 			var statistics = o.Get("statistics");
@@ -601,17 +601,17 @@ namespace ARPGGame
 		public void GiveUpgradePowerup(string name, DortaZa.SValue value)
 		{
 			var v = UpgradePowerups.Get(name);
-			if (v.Type == DortaZa.SValueType.NULL)
+			if (v.Type == DortaZa.SValueType.Null)
 			{
 				UpgradePowerups.Set(name, value);
 				return;
 			}
 
-			if (v.Type == DortaZa.SValueType.INTEGER && value.Type == DortaZa.SValueType.INTEGER)
+			if (v.Type == DortaZa.SValueType.Integer && value.Type == DortaZa.SValueType.Integer)
 				UpgradePowerups.Set(name, v.GetInteger() + value.GetInteger());
-			else if (v.Type == DortaZa.SValueType.FLOAT && value.Type == DortaZa.SValueType.FLOAT)
+			else if (v.Type == DortaZa.SValueType.Float && value.Type == DortaZa.SValueType.Float)
 				UpgradePowerups.Set(name, v.GetFloat() + value.GetFloat());
-			else if (v.Type == DortaZa.SValueType.BOOLEAN && value.Type == DortaZa.SValueType.BOOLEAN)
+			else if (v.Type == DortaZa.SValueType.Boolean && value.Type == DortaZa.SValueType.Boolean)
 				UpgradePowerups.Set(name, v.GetBoolean() || value.GetBoolean());
 
 		}
@@ -793,11 +793,11 @@ namespace ARPGGame
 			int o = fallback;
 			// A missing key or a key of another type falls back to the default, which is 1 for
 			// numbers.
-			if (orig.Type == DortaZa.SValueType.INTEGER)
+			if (orig.Type == DortaZa.SValueType.Integer)
 				o = orig.GetInteger();
 
 			var powerup = plrInfo.UpgradePowerups.Get(name);
-			if (powerup.Type == DortaZa.SValueType.INTEGER)
+			if (powerup.Type == DortaZa.SValueType.Integer)
 				o += powerup.GetInteger();
 			return o;
 		}
@@ -805,11 +805,11 @@ namespace ARPGGame
 		{
 			var orig = GetValue(name);
 			float o = fallback;
-			if (orig.Type == DortaZa.SValueType.FLOAT)
+			if (orig.Type == DortaZa.SValueType.Float)
 				o = orig.GetFloat();
 
 			var powerup = plrInfo.UpgradePowerups.Get(name);
-			if (powerup.Type == DortaZa.SValueType.FLOAT)
+			if (powerup.Type == DortaZa.SValueType.Float)
 				o += powerup.GetFloat();
 			return o;
 		}
@@ -817,11 +817,11 @@ namespace ARPGGame
 		{
 			var orig = GetValue(name);
 			bool o = fallback;
-			if (orig.Type == DortaZa.SValueType.BOOLEAN)
+			if (orig.Type == DortaZa.SValueType.Boolean)
 				o = orig.GetBoolean();
 
 			var powerup = plrInfo.UpgradePowerups.Get(name);
-			if (powerup.Type == DortaZa.SValueType.BOOLEAN)
+			if (powerup.Type == DortaZa.SValueType.Boolean)
 				o |= powerup.GetBoolean();
 			return o;
 		}
@@ -829,12 +829,12 @@ namespace ARPGGame
 		{
 			var orig = GetValue(name);
 			string o = fallback;
-			if (orig.Type == DortaZa.SValueType.STRING)
+			if (orig.Type == DortaZa.SValueType.String)
 				o = orig.GetString();
 			
 			var powerup = plrInfo.UpgradePowerups.Get(name);
 			// A string power-up replaces the value instead of adding to it.
-			if (powerup.Type == DortaZa.SValueType.STRING)
+			if (powerup.Type == DortaZa.SValueType.String)
 				o = powerup.GetString();
 
 			return o;

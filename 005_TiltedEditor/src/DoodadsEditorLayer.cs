@@ -79,7 +79,7 @@ namespace TiltedEditor {
 
         protected override void DoSave(SObject save, WorldNode world, WorldSaver.SaveFilter filter) {
             WorldSaver ws = new WorldSaver(false);
-            save["doodads"] = ws.SaveDoodads(world, filter, false);
+            save["doodads"] = ws.SaveDoodads(world, filter, false, null);
         }
 
         public override void Load(WorldLoader loader, SObject save, WorldNode world) {

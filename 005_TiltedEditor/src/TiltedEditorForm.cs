@@ -780,7 +780,7 @@ namespace TiltedEditor
 			foreach(ListViewItem item in historyView.Items) {
 				item.BackColor = historyView.BackColor;
 			}
-			historyView.SelectedItems[0].BackColor = Color.CornflowerBlue;
+			historyView.SelectedItems[0].BackColor = System.Drawing.Color.CornflowerBlue;
 			// Skips the reload when the selection is the entry that was just added.
 			if(currHistory == historyView.SelectedItems[0]) return;
 			ClearWorld();

@@ -20,7 +20,7 @@ namespace DortaZa {
 			get { return isStatic; }
 		}
 
-		public CollisionModel(bool collisionResponse, bool isStatic, bool shootThrough, float linearDamping, float density) {
+		public CollisionModel(bool collisionResponse, bool isStatic, bool shootThrough, float linearDamping = 0f, float density = 1f) {
 			vertices = new List<Vertices>();
 			circles = new List<Tuple<Vector2, float>>();
 			this.collisionResponse = collisionResponse;

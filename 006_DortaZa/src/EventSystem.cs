@@ -48,7 +48,7 @@ namespace DortaZa
         /// </summary>
         Dictionary<String, List<Tuple<int, Action>>> callbacks;
 
-        public EventSystem(String[] events)
+        public EventSystem(params String[] events)
         {
             Instance = this;
             currId = 1;

@@ -310,7 +310,7 @@ namespace DortaZa {
 			return body;
 		}
 
-		public static Body CreateSensorBodyCircle(ScriptNodes.ScriptShape shape, float radius) {
+		public static Body CreateSensorBodyCircle(WorldObjects.ScriptNodes.ScriptShape shape, float radius) {
 			Body body = new Body(PhysicsWorld);
 
 			FixtureFactory.AttachCircle(radius, 0f, body);
@@ -319,7 +319,7 @@ namespace DortaZa {
 
 			return body;
 		}
-		public static Body CreateSensorBodyRectangle(ScriptNodes.ScriptShape shape, float width, float height) {
+		public static Body CreateSensorBodyRectangle(WorldObjects.ScriptNodes.ScriptShape shape, float width, float height) {
 			Body body = new Body(PhysicsWorld);
 
 			FixtureFactory.AttachRectangle(width, height, 0f, Vector2.Zero, body);

@@ -460,7 +460,7 @@ namespace DortaZa
             return null;
       }
 
-		internal WorldObjectProducers.BehaviorData LoadBehavior(XElement root)
+		internal WorldObjects.WorldObjectProducers.BehaviorData LoadBehavior(XElement root)
 		{
 			var behavior = root.Attribute("behavior");
 			var first = root.Element("behavior");
@@ -480,7 +480,7 @@ namespace DortaZa
 						data.Add(name.Value, SValue.FromXMLString(e.ToString()).GetObject());
 				}
 			}
-			return new WorldObjectProducers.BehaviorData(behavior != null ? behavior.Value : null, init, data);
+			return new WorldObjects.WorldObjectProducers.BehaviorData(behavior != null ? behavior.Value : null, init, data);
 		}
 
       private void LoadSpritebank(XElement root, string name)

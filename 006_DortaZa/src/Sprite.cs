@@ -14,7 +14,7 @@ namespace DortaZa
         public int TotalTime { get; private set; }
         public int NumFrames { get; private set; }
 
-        public SpriteFrames(Tuple<int, Point, Rectangle>[] frames)
+        public SpriteFrames(params Tuple<int, Point, Rectangle>[] frames)
         {
             this.frames = frames;
             this.NumFrames = frames.Length;

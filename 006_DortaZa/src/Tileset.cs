@@ -22,7 +22,7 @@ namespace DortaZa
         {
             // Global switch shared with doodad types: show only the file name without path or
             // extension.
-            if (WorldObjectProducers.DoodadType.ShortNames)
+            if (WorldObjects.WorldObjectProducers.DoodadType.ShortNames)
                 return System.IO.Path.GetFileNameWithoutExtension(Name);
 
             return Name;

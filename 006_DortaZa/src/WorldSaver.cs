@@ -204,9 +204,9 @@ namespace DortaZa
                         continue;
 
                     WorldActor actor = obj as WorldActor;
-                    // Actors without a producer or with FactionCategory.None are never saved.
+                    // Actors without a producer or with ActorCategory.None are never saved.
                     if (actor != null && filter(obj) && actor.Producer != null
-                        && actor.Category != FactionCategory.None)
+                        && actor.Category != ActorCategory.None)
                     {
                         SValue[] actor_save;
                         SObject behavior_save = actor.Behavior.Save();

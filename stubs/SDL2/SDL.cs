@@ -312,6 +312,15 @@ namespace SDL2
 		public static extern int SDL_ShowCursor(int toggle);
 
 		[DllImport(nativeLibName, CallingConvention = CallingConvention.Cdecl)]
+		public static extern IntPtr SDL_CreateColorCursor(IntPtr surface, int hot_x, int hot_y);
+
+		[DllImport(nativeLibName, CallingConvention = CallingConvention.Cdecl)]
+		public static extern void SDL_SetCursor(IntPtr cursor);
+
+		[DllImport(nativeLibName, CallingConvention = CallingConvention.Cdecl)]
+		public static extern void SDL_FreeCursor(IntPtr cursor);
+
+		[DllImport(nativeLibName, CallingConvention = CallingConvention.Cdecl)]
 		public static extern uint SDL_GetMouseState(out int x, out int y);
 
 		[DllImport(nativeLibName, CallingConvention = CallingConvention.Cdecl)]

@@ -523,7 +523,7 @@ namespace ARPGGame.Behaviors
             }
 
             // The ray must reach the target's body first, so walls or other bodies block the hit.
-            RayCastResult result = PhysicsSystem.RayCastTo(actor.Position.X, actor.Position.Y, target.Position.X, target.Position.Y);
+            RaycastResult result = PhysicsSystem.RayCastTo(actor.Position.X, actor.Position.Y, target.Position.X, target.Position.Y);
             if (result.HitBody == target.PhysicsBody)
             {
                 target.Hit(actor, (int)(dmg * DamageMul), null, true);

@@ -80,7 +80,7 @@ namespace ARPGGame.Behaviors
             lookRange = aggroRange;
             range = obj.Get("range").GetFloat();
 
-            if (obj.Get("blink").Type == SValueType.OBJECT)
+            if (obj.Get("blink").Type == SValueType.Object)
             {
                 SObject blink = obj.Get("blink").GetObject();
                 blinkEffect = resBank.GetResource<Sprite>(blink.Get("effect").GetString());
@@ -90,7 +90,7 @@ namespace ARPGGame.Behaviors
                 blinkCountdown = blinkTimer;
                 blinkSnd = resBank.GetResource<Sound>(blink.Get("sound").GetString());
             }
-            if (obj.Get("nova").Type == SValueType.OBJECT)
+            if (obj.Get("nova").Type == SValueType.Object)
             {
                 SObject nova = obj.Get("nova").GetObject();
                 novaProjectile = resBank.GetResource<ProjectileType>(nova.Get("projectile").GetString());
@@ -99,7 +99,7 @@ namespace ARPGGame.Behaviors
                 novaCountdown = novaTimer;
                 novaSnd = resBank.GetResource<Sound>(nova.Get("sound").GetString());
             }
-            if (obj.Get("summon").Type == SValueType.OBJECT)
+            if (obj.Get("summon").Type == SValueType.Object)
             {
                 SObject summon = obj.Get("summon").GetObject();
                 summonActor = resBank.GetResource<ActorType>(summon.Get("actor").GetString());
@@ -109,7 +109,7 @@ namespace ARPGGame.Behaviors
                 summonCountdown = summonTimer;
                 summonSnd = resBank.GetResource<Sound>(summon.Get("sound").GetString());
             }
-            if (obj.Get("seeker").Type == SValueType.OBJECT)
+            if (obj.Get("seeker").Type == SValueType.Object)
             {
                 SObject seeker = obj.Get("seeker").GetObject();
                 seekerProjectile = resBank.GetResource<ProjectileType>(seeker.Get("projectile").GetString());
@@ -123,7 +123,7 @@ namespace ARPGGame.Behaviors
                 seekingProjectiles = new List<LichSeekerAttack>();
                 seekerSnd = resBank.GetResource<Sound>(seeker.Get("sound").GetString());
             }
-            if (obj.Get("healing").Type == SValueType.OBJECT)
+            if (obj.Get("healing").Type == SValueType.Object)
             {
                 SObject healing = obj.Get("healing").GetObject();
                 healingParticle = resBank.GetResource<Sprite>(healing.Get("particle").GetString());

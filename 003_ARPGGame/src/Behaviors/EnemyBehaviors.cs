@@ -78,7 +78,7 @@ namespace ARPGGame.Behaviors
             this.dmg = obj.Get("dmg").GetInteger();
 
             SValue buffRes = obj.Get("buff");
-            if (buffRes.Type == SValueType.STRING)
+            if (buffRes.Type == SValueType.String)
             {
                 this.buff = resBank.GetResource<CustomBuffProducer>(buffRes.GetString());
             }

@@ -22,7 +22,7 @@ namespace ARPGGame.Behaviors
 			dmg = obj.Get("dmg").GetInteger();
 
 			var buffVal = obj.Get("buff");
-			if (buffVal.Type == SValueType.Action)
+			if (buffVal.Type == SValueType.String)
 				buff = resBank.GetResource<CustomBuffProducer>(buffVal.GetString());
 
 			aggroRange = obj.Get("aggro-range").GetFloat();

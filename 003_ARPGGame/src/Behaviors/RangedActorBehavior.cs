@@ -22,7 +22,7 @@ namespace ARPGGame.Behaviors
 			lookRange = obj.Get("max-range").GetFloat();
 			projectile = resBank.GetResource<ProjectileType>(obj.Get("projectile").GetString());
 
-			if (obj.Get("num-projectiles").Type != SValueType.Void)
+			if (obj.Get("num-projectiles").Type != SValueType.Null)
 			{
 				numProjs = obj.Get("num-projectiles").GetInteger();
 				// The data is read as a whole number of degrees and turned into radians.

@@ -47,7 +47,7 @@ namespace ARPGGame.GUI {
             scrollWidget.AddChild(inputspritewidget);
             // The field is 10 px narrower than its image and offset by 5 px, leaving a 5 px margin
             // on each side.
-            input = new InputWidget(font, inputSpr.Frame.Width - 10, null, 128u, OnChat, OnEscape);
+            input = new InputWidget(font, inputSpr.Frame.Width - 10, null, 128, OnChat, OnEscape);
             input.Visible = true;
             input.SetPosition(new Vector2(0, 0.5f), new System.Drawing.Point(5, 1));
             inputspritewidget.AddChild(input);

@@ -16,7 +16,7 @@ namespace ARPGGame.GUI
         /// Returns null, so the element and its children are skipped, when the font attribute is
         /// missing or unknown.
         /// </summary>
-        public override Widget Produce(DortaZa.WidgetLoadingContext c, ResourceBank res, XElement child)
+        public override Widget Produce(WidgetLoadingContext c, ResourceBank res, XElement child)
         {
             BitmapFont font = res.GetResource<BitmapFont>(GetAttributeString(c, child, "font", null));
 

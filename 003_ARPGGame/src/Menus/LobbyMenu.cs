@@ -139,7 +139,7 @@ namespace ARPGGame.Menus
 						{
 							EventSystem.Instance.AddDelayedCallback(1, delegate()
 							{
-								gameBase.SetMenu(MenuSystem.MenuType.MESSAGE, LanguageManager.Get("err.h-title"), LanguageManager.Get("err.h-inuse"));
+								gameBase.SetMenu(MenuType.MESSAGE, LanguageManager.Get("err.h-title"), LanguageManager.Get("err.h-inuse"));
 								Back();
 							});
 						}
@@ -148,7 +148,7 @@ namespace ARPGGame.Menus
 							ResourceContext.OutputError("HOST ERROR", ex.ToString());
 							EventSystem.Instance.AddDelayedCallback(1, delegate()
 							{
-								gameBase.SetMenu(MenuSystem.MenuType.MESSAGE, LanguageManager.Get("err.h-title"), LanguageManager.Get("err.h-nohost"));
+								gameBase.SetMenu(MenuType.MESSAGE, LanguageManager.Get("err.h-title"), LanguageManager.Get("err.h-nohost"));
 								Back();
 							});
 						}
@@ -189,7 +189,7 @@ namespace ARPGGame.Menus
 							}
 							EventSystem.Instance.AddDelayedCallback(1, delegate()
 							{
-								gameBase.SetMenu(MenuSystem.MenuType.MESSAGE, LanguageManager.Get("err.j-title"), LanguageManager.Get("err.j-noaddress"));
+								gameBase.SetMenu(MenuType.MESSAGE, LanguageManager.Get("err.j-title"), LanguageManager.Get("err.j-noaddress"));
 								Back();
 							});
 							break;
@@ -313,7 +313,7 @@ namespace ARPGGame.Menus
 				Network.ShutDown();
 			}
 			
-			game.CloseMenu(MenuSystem.MenuType.LOBBY);
+			game.CloseMenu(MenuType.LOBBY);
 		}
 		
 		public void StartGame()
@@ -373,13 +373,13 @@ namespace ARPGGame.Menus
 				if (joining.Visible)
 				{
 					if (reason == "version")
-						game.SetMenu(MenuSystem.MenuType.MESSAGE, LanguageManager.Get("err.j-title"), LanguageManager.Get("err.j-version"));
+						game.SetMenu(MenuType.MESSAGE, LanguageManager.Get("err.j-title"), LanguageManager.Get("err.j-version"));
 					else
-						game.SetMenu(MenuSystem.MenuType.MESSAGE, LanguageManager.Get("err.j-title"), LanguageManager.Get("err.j-nojoin"));
+						game.SetMenu(MenuType.MESSAGE, LanguageManager.Get("err.j-title"), LanguageManager.Get("err.j-nojoin"));
 				}
 				else if (reason == "kick")
 				{
-					game.SetMenu(MenuSystem.MenuType.MESSAGE, LanguageManager.Get("msg.t-kicked"), LanguageManager.Get("msg.m-kicked"));
+					game.SetMenu(MenuType.MESSAGE, LanguageManager.Get("msg.t-kicked"), LanguageManager.Get("msg.m-kicked"));
 				}
 				
 				Back();
@@ -519,25 +519,25 @@ namespace ARPGGame.Menus
 		{
 			if (responseCode == -1)
 			{
-				game.SetMenu(MenuSystem.MenuType.MESSAGE, LanguageManager.Get("err.j-title"), LanguageManager.Get("err.j-started"));
+				game.SetMenu(MenuType.MESSAGE, LanguageManager.Get("err.j-title"), LanguageManager.Get("err.j-started"));
 				Back();
 				return;
 			}
 			if (responseCode == -2)
 			{
-				game.SetMenu(MenuSystem.MenuType.MESSAGE, LanguageManager.Get("err.j-title"), LanguageManager.Get("err.j-full"));
+				game.SetMenu(MenuType.MESSAGE, LanguageManager.Get("err.j-title"), LanguageManager.Get("err.j-full"));
 				Back();
 				return;
 			}
 			if (responseCode == -3 || responseCode != ResourceContext.NetworkVersion)
 			{
-				game.SetMenu(MenuSystem.MenuType.MESSAGE, LanguageManager.Get("err.j-title"), LanguageManager.Get("err.j-version"));
+				game.SetMenu(MenuType.MESSAGE, LanguageManager.Get("err.j-title"), LanguageManager.Get("err.j-version"));
 				Back();
 				return;
 			}
 			if (!IsSlotIndex(peerId))
 			{
-				game.SetMenu(MenuSystem.MenuType.MESSAGE, LanguageManager.Get("err.j-title"), LanguageManager.Get("err.j-full"));
+				game.SetMenu(MenuType.MESSAGE, LanguageManager.Get("err.j-title"), LanguageManager.Get("err.j-full"));
 				Back();
 				return;
 			}
@@ -927,7 +927,7 @@ namespace ARPGGame.Menus
 				case "levels":
 					return delegate (Widget w)
 					{
-						game.SetMenu(MenuSystem.MenuType.PICK_LEVEL, this);
+						game.SetMenu(MenuType.PICK_LEVEL, this);
 					};
 				case "difficulty":
 					return delegate (Widget w)

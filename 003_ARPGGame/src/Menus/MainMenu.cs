@@ -3,6 +3,7 @@ using ARPGGame.GUI;
 using DortaZa;
 using DortaZa.Audio;
 using DortaZa.Drawing;
+using static DortaZa.SteamManager;
 
 namespace ARPGGame.Menus {
     /// <summary>

@@ -377,7 +377,7 @@ namespace ARPGGame.Menus
 					// When the player already has a value for a key, it is passed as "curr-" plus
 					// the key so the description can show current against new.
 					data = plr.TweakData.GetValue(d.Key);
-					if( data.Type != SValueType.None )
+					if( data.Type != SValueType.Null )
 					{
 						values.Add("curr-" + d.Key);
 						if( data.Type == SValueType.Float )

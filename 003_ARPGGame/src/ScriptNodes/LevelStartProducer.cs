@@ -23,7 +23,7 @@ namespace ARPGGame.ScriptNodes
 			var dir = 2;
 
 			// A bare integer holds only the id, and dir then keeps its default of 2.
-			if (param.Type == SValueType.integer)
+			if (param.Type == SValueType.Integer)
 			{
 				id = param.GetInteger();
 			}

@@ -32,7 +32,7 @@ namespace ARPGGame.ScriptNodes
             SObject obj = param.GetObject();
             float breakRng = 0;
             SValue breakRngVal = obj.Get("break-range");
-            if (breakRngVal.Type == SValueType.FLOAT)
+            if (breakRngVal.Type == SValueType.Float)
             {
                 breakRng = breakRngVal.GetFloat();
             }

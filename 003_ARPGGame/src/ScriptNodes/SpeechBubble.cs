@@ -119,7 +119,7 @@ namespace ARPGGame.ScriptNodes
             // Ends the bubble if its target is removed; the callback id is kept so OnDestroy can
             // unregister it.
             if (attachTo != null)
-                evntClbk = attachTo.AddEventCallback(WorldObjectEvent.Remove, x => { Stop(); });
+                evntClbk = attachTo.AddEventCallback(WorldObjectEvent.Destroyed, x => { Stop(); });
         }
 
         public override void Activate()

@@ -73,7 +73,7 @@ namespace ARPGGame.WorldItemBehaviors
             v = p.Get("no-lamp");
             noLamp = v.Type == SValueType.Boolean ? v.GetBoolean() : false;
             SValue l = p.Get("loot");
-            if (l.Type != SValueType.NotSet)
+            if (l.Type != SValueType.Null)
             {
                 lootTable = new LootTable(l, resBank);
             }

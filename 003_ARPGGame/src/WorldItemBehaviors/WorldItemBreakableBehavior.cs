@@ -43,14 +43,14 @@ namespace ARPGGame.WorldItemBehaviors
             this.destroySnd = resBank.GetResource<Sound>(p.Get("destroy-snd").GetString());
             this.destroySprite = resBank.GetResource<Sprite>(p.Get("destroy-particle").GetString());
             SValue l = p.Get("loot");
-            if (l.Type != SValueType.NotSet)
+            if (l.Type != SValueType.Null)
             {
                 loot = new LootTable(l, resBank);
             }
             SValue n = p.Get("ignore-trap-damage");
             // With "ignore-trap-damage" set, hits with no attacker or a non-actor attacker, such
             // as traps, are ignored.
-            noTrapDmg = (n.Type == SValueType.NotSet) ? false : n.GetBoolean();
+            noTrapDmg = (n.Type == SValueType.Null) ? false : n.GetBoolean();
             SValue g = p.Get("gib");
             if (g.Type == SValueType.String)
             {
@@ -59,7 +59,7 @@ namespace ARPGGame.WorldItemBehaviors
 
             SValue la = p.Get("layer");
             // Layer defaults to 20 when not configured.
-            layer = (la.Type == SValueType.NotSet) ? 20 : la.GetInteger();
+            layer = (la.Type == SValueType.Null) ? 20 : la.GetInteger();
         }
 
         public void Initialize(WorldItem worldItem)

@@ -62,7 +62,7 @@ namespace ARPGGame.WorldItemBehaviors
 
             SValue layerV = p.Get("layer");
             // Layer defaults to 20 when the data has no "layer" entry.
-            layer = (layerV.Type == SValueType.Nil) ? 20 : layerV.GetInteger();
+            layer = (layerV.Type == SValueType.Null) ? 20 : layerV.GetInteger();
         }
 
         public virtual void Initialize(WorldItem worldItem)

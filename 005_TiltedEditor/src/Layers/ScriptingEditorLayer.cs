@@ -322,7 +322,7 @@ namespace TiltedEditor.Layers
 
             // Redrawing the sprite of each selected item with additive Gray brightens it to mark
             // it as selected.
-            drawer.Begin(BlendMode.Additive);
+            drawer.Begin(null, BlendMode.Additive);
             foreach (var item in selectedItems)
             {
                 var pos = item.Position - new Vector2(item.Sprite.Frame.Width * item.Sprite.Scale / 2,

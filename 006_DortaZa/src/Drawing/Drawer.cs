@@ -834,6 +834,7 @@ namespace DortaZa.Drawing
         Vector3[] v3_1, v3_2, v3_3;
         Vector4[] v4_1;
         int pCount;
+        enum PrimitiveType { PositionColorLines, PositionColorTriangles, PositionTexCoordColorQuads, PositionTexCoordColorColorColorQuads, PositionTexCoordColorDataQuads }
         PrimitiveType pType;
         Texture2D currTex;
         float lineWidth;

@@ -13,7 +13,7 @@ namespace DortaZa.ResourceLoading {
 		public BuffLoader(ResourceBank resBank) : base(resBank) { }
 		public override object DoLoadResource(XElement root, string name) {
 			WorldObjects.WorldObjectProducers.BehaviorData data = resBank.LoadBehavior(root);
-			WorldObjects.WorldObjectProducers.WorldObjectBehaviorFactory factory = resBank.GetObjectBehaviorFactory();
+			WorldObjects.IWorldObjectBehaviorFactory factory = resBank.GetObjectBehaviorFactory();
 			
 			// The buff is keyed by the hash of its resource name, not by the name itself.
 			return factory.ProduceCustomBuff(ResourceBank.PathHash(name), data);

@@ -118,7 +118,7 @@ namespace DortaZa.WorldObjects
 
 			// The callback id is kept so OnDestroy can unregister it; otherwise the target would
 			// keep a callback to a dead effect.
-			evntClbk = attachTo.AddEventCallback(WorldObjectEvent.Destruct, (obj) => { this.Stop(); });
+			evntClbk = attachTo.AddEventCallback(WorldObjectEvent.Destroyed, (obj) => { this.Stop(); });
 		}
 
         public override void Activate()

@@ -1,6 +1,7 @@
 using OpenTK;
 using System.Drawing;
 using DortaZa;
+using Color = DortaZa.Color;
 using DortaZa.WorldObjects;
 
 namespace ARPGGame.ActorBehaviors.HitEffects

@@ -306,7 +306,7 @@ namespace ARPGGame.Behaviors.Players {
       return DoUpdate(ms);
     }
 
-    public void ActivatePotion(ARPGGame.WorldItemBehaviors.PotionType potion) {
+    public void ActivatePotion(global::ARPGGame.WorldItemBehaviors.PotionType potion) {
       // Rejuvenation returns here without sound, timer or particles.
       if (potion == global::ARPGGame.WorldItemBehaviors.PotionType.Rejuvenation)
         return;
@@ -317,9 +317,9 @@ namespace ARPGGame.Behaviors.Players {
       potionSnd.Play3D(actor.Position, false, -1f);
 
       Sprite potParticle = null;
-      if (potion == ARPGGame.WorldItemBehaviors.PotionType.Immortality) {
+      if (potion == global::ARPGGame.WorldItemBehaviors.PotionType.Immortality) {
         potParticle = GameBase.Instance.resources.GetResource<Sprite>("effects/particles.xml:potion_immortality");
-      } else if (potion == ARPGGame.WorldItemBehaviors.PotionType.Damage) {
+      } else if (potion == global::ARPGGame.WorldItemBehaviors.PotionType.Damage) {
         potParticle = GameBase.Instance.resources.GetResource<Sprite>("effects/particles.xml:potion_damage");
       }
       if (potParticle != null) {

@@ -30,9 +30,9 @@ public class CheckVariableProducer : BaseScriptProducer
         CheckVariable cv = new CheckVariable(icon, color, o.Get("cmp-func").GetInteger(), o.Get("cmp-val").GetInteger());
         // Slots 0, 3 and 4 receive the saved lists; slots 1 and 2 are left as the constructor made
         // them.
-        WorldObjectScriptNodeParameter.Deserialize(o.Get("vars"), loader, cv.Parameters[0]);
-        WorldObjectScriptNodeParameter.Deserialize(o.Get("on-true"), loader, cv.Parameters[3]);
-        WorldObjectScriptNodeParameter.Deserialize(o.Get("on-false"), loader, cv.Parameters[4]);
+        WorldObjectScriptNodeParameter.Deserialize(o.Get("vars"), loader, (WorldObjectScriptNodeParameter)cv.Parameters[0]);
+        WorldObjectScriptNodeParameter.Deserialize(o.Get("on-true"), loader, (WorldObjectScriptNodeParameter)cv.Parameters[3]);
+        WorldObjectScriptNodeParameter.Deserialize(o.Get("on-false"), loader, (WorldObjectScriptNodeParameter)cv.Parameters[4]);
         return cv;
     }
 }

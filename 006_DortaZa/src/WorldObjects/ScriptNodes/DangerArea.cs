@@ -80,7 +80,7 @@ namespace DortaZa.WorldObjects.ScriptNodes
 		{
 			// Clients apply effects only to neutral actors; other actors are handled where
 			// IsClient is false.
-			if (!Network.IsClient || actor.Category == WorldActorCategory.Neutral)
+			if (!Network.IsClient || actor.Category == ActorCategory.Neutral)
 			{
 				// A fresh buff instance is made for every hit.
 				var realBuff = buff != null ? buff.Produce(null, false) : null;

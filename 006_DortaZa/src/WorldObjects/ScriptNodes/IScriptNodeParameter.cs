@@ -6,6 +6,15 @@ using OpenTK;
 namespace DortaZa.WorldObjects.ScriptNodes
 {
 	/// <summary>
+	/// One value of a script node, edited in the editor's properties panel under Name.
+	/// </summary>
+	public interface IScriptNodeParameter
+	{
+		string Name { get; }
+		object Value { get; set; }
+	}
+
+	/// <summary>
 	/// Parameter holding one value chosen from Values; CustomText marks whether other values may be
 	/// entered.
 	/// </summary>
@@ -130,7 +139,7 @@ namespace DortaZa.WorldObjects.ScriptNodes
 			return staticVals.Count + " + " + dynamicVals.Count;
 		}
 
-		public WorldObjectScriptNodeParameter(string name, WorldObjectParamValidity clbk, int amount)
+		public WorldObjectScriptNodeParameter(string name, WorldObjectParamValidity clbk, int amount = int.MaxValue)
 		{
 			this.name = name;
 			this.maxAmount = amount;

@@ -165,7 +165,7 @@ namespace ARPGGame.Behaviors.Players.Priest
 			if (actor != null)
 			{
 				//Test if player
-				if (actor.Behavior.Category == ActorCategory.PlayerCharacter)
+				if (actor.Behavior.Category == ActorCategory.Player)
 					return true;
 			}
 
