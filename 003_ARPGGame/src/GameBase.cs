@@ -907,7 +907,7 @@ namespace ARPGGame
                     }
 
                     using (Profiler.Profiler.ProfileScope("WorldNode.Purge"))
-                        world.Purge(timePing);
+                        world.Purge(timePing, TimeSpan.TicksPerSecond);
                     using (Profiler.Profiler.ProfileScope("Pathfinder.GridStep"))
                         Pathfinder.Instance.GridStep(ms);
                     using (Profiler.Profiler.ProfileScope("MinimapObscurer.Update"))

@@ -72,7 +72,7 @@ namespace ARPGGame
 		OpenTK.Vector2 pos;
 		float t;
 
-		public MenuCameraBehaviour(float x, float y)
+		public MenuCameraBehaviour(float x = 0, float y = 0)
 		{
 			pos = new OpenTK.Vector2(x, y);
 			t = 0;

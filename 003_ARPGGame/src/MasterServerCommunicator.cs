@@ -271,8 +271,11 @@ namespace ARPGGame
                                 serverSlot.Act = streamReader.ReadLine();
                                 serverSlot.Level = streamReader.ReadLine();
                                 list.Add(serverSlot);
-                                onFetchedGames(list);
                             }
+                            responses.Enqueue(delegate()
+                            {
+                                onFetchedGames(list);
+                            });
                         }
                     }
                 }
@@ -344,7 +347,7 @@ namespace ARPGGame
             action.BeginInvoke(null, null);
         }
 
-        private const string masterServer = "http://masterserver.example/hwms/";
+        private static readonly string masterServer = Environment.GetEnvironmentVariable("ARPG_MASTER_SERVER") ?? "http://masterserver.example/hwms/";
 
         private static ConcurrentQueue<Action> responses;
 

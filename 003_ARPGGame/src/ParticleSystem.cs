@@ -79,7 +79,7 @@ namespace ARPGGame
         /// Bursts between min and max-1 particles from one point; Random.Next excludes max. Each
         /// velocity is direction scaled to speed, plus up to ±spread*speed on each axis.
         /// </summary>
-        public void SpawnParticles(Vector2 pos, DortaZa.Sprite sprite, Vector2 direction, int min, int max, float speed, float spread, int layer,int startTime=0, List<Particle> addTo=null)
+        public void SpawnParticles(Vector2 pos, DortaZa.Sprite sprite, Vector2 direction, int min, int max, float speed, float spread, int layer = 25,int startTime=0, List<Particle> addTo=null, Color? color = null)
         {
             spread *= speed;
             direction.Normalize();
@@ -107,7 +107,7 @@ namespace ARPGGame
                 // This also shortens the particle's life, which is the sprite's remaining length.
                 if (startTime > 0)
                     spr.Update(startTime);
-                Particle particle = new Particle(new Vector2(pos.X,pos.Y), new Vector2(modDir.X, modDir.Y), spr, layer);
+                Particle particle = new Particle(new Vector2(pos.X,pos.Y), new Vector2(modDir.X, modDir.Y), spr, layer, color ?? Color.White);
                 realWorld.Place(pos.X, pos.Y, particle, false);
                 // addTo lets the caller keep the particles, for example to Stop them early.
                 if (addTo != null)
@@ -115,7 +115,7 @@ namespace ARPGGame
             }
         }
 
-        public ParticleSpawner SpawnParticleSpawner(Vector2 pos, float posSpread, DortaZa.Sprite sprite, Vector2 direction, float dirSpread, float speed, int time, int spawnRate, int layer, DortaZa.WorldObjects.Light light = null)
+        public ParticleSpawner SpawnParticleSpawner(Vector2 pos, float posSpread, DortaZa.Sprite sprite, Vector2 direction, float dirSpread, float speed, int time, int spawnRate, int layer = 25, DortaZa.WorldObjects.Light light = null)
         {
             ParticleSpawner spawner = new ParticleSpawner(world, new Vector2(pos.X, pos.Y), posSpread, sprite, direction, dirSpread, speed, time, spawnRate, layer, light, rnd);
             world.Place(pos.X, pos.Y, spawner, false);

@@ -73,7 +73,7 @@ namespace TiltedEditor
 		{
 			base.OnDraw(cam, world, mouseState, drawState);
 
-			if (drawState != DrawState.GameView)
+			if (drawState != DrawState.PostAll)
 				return;
 
 			drawer.Begin(null, BlendMode.Solid);

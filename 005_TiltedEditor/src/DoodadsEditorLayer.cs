@@ -73,7 +73,7 @@ namespace TiltedEditor {
         /// is null.
         /// </summary>
         public override IEnumerable GetSelectableObjects() {
-            return TiltedEditorForm.Instance.unfilteredDoodads ?? TiltedEditorForm.Instance.doodadListBox.Items;
+            return (IEnumerable)TiltedEditorForm.Instance.unfilteredDoodads ?? TiltedEditorForm.Instance.doodadListBox.Items;
         }
 
 

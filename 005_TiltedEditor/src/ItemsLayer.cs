@@ -70,7 +70,7 @@ namespace TiltedEditor {
         /// Uses the unfiltered item collection when it exists, otherwise the list box contents.
         /// </summary>
         public override IEnumerable GetSelectableObjects() {
-            return TiltedEditorForm.Instance.unfilteredItems ?? TiltedEditorForm.Instance.itemListBox.Items;
+            return (IEnumerable)TiltedEditorForm.Instance.unfilteredItems ?? TiltedEditorForm.Instance.itemListBox.Items;
         }
 
         protected override void DoSave(SObject save, WorldNode world, WorldSaver.SaveFilter filter) {

@@ -22,7 +22,7 @@ namespace DortaZa
         public abstract void Update(int ms);
         public abstract void UpdateFinalize();
 
-        public abstract void Place(float x, float y, WorldObject obj, bool itemActive);
+        public abstract void Place(float x, float y, WorldObject obj, bool itemActive = false);
 
         public abstract void Ping(RectangleF rect, long timeNow);
         public abstract void Purge(long timeNow, long maxAge);
@@ -60,7 +60,7 @@ namespace DortaZa
             return ntw;
         }
 
-        public abstract WorldNode GetContainerAtDepth(float x, float y, int d);
+        public abstract WorldNode GetContainerAtDepth(float x, float y, int d = 0);
 
         /// <summary>
         /// Returns the 3x3 block around this node plus the four cells two steps away along the

@@ -215,7 +215,7 @@ namespace DortaZa
 			itemsToAdd.Clear();
 		}
 
-		public override void Place(float x, float y, WorldObject obj, bool itemActive)
+		public override void Place(float x, float y, WorldObject obj, bool itemActive = false)
 		{
 			if (Bounds.Contains(x, y))
 			{

@@ -443,7 +443,7 @@ namespace ARPGGame.Behaviors
                         // With no PathNodes the countdown is still reset and no meteors are cast.
                         if (poss.Count > 0)
                         {
-                            Random r = EnemyHiveMind.Random;
+                            var r = EnemyHiveMind.Random;
                             while (poss.Count > meteorNum) poss.RemoveAt(r.Next(poss.Count));
                             Network.SendToAll("BossDragonMeteorStrike", actor.NodeId, poss);
                             NetStartMeteor(poss);

@@ -250,7 +250,7 @@ namespace ARPGGame.Menus
 		
 		public override void LoadGUI(GUILoader loader, ResourceBank resBank)
 		{
-			Document = loader.LoadGUI(resBank.Context.LoadXML("menus/gui/lobby.xml"), game.Width / GameMenu.MenuScale, game.Height / GameMenu.MenuScale);
+			Document = loader.LoadGUI(resBank.Context.LoadXML("menus/gui/lobby.xml", new ErrorLogger()), game.Width / GameMenu.MenuScale, game.Height / GameMenu.MenuScale);
 			
 			joining = Document.GetWidget("joining");
 			
@@ -640,7 +640,7 @@ namespace ARPGGame.Menus
 				{
 					SpriteWidget imgWid = ((SpriteWidget)Document.GetWidget("image"));
 					imgWid.Visible = true;
-					Sprite icon = new Sprite(modInfo.Icon, new SpriteFrames(Tuple.Create<int, Point, Rectangle>(100, new Point(0,0), new Rectangle(0,0, 80,60))));
+					Sprite icon = new Sprite(modInfo.Icon, new SpriteFrames(Tuple.Create<int, Point, Rectangle>(100, new Point(0,0), new Rectangle(0,0, 80,60))), 1, false);
 					imgWid.SetSprite(icon);
 				}
 				else

@@ -91,7 +91,7 @@ namespace ARPGGame.Menus {
                 Widget slot = Document.GetWidget("slot"+i);
                 slot.Visible = true;
                 ((TextWidget)slot.GetWidget("name")).SetText(server.Name);
-                ((TextWidget)slot.GetWidget("state")).SetText(LanguageManager.Get((server.State==ServerState.IN_LOBBY) ? "m.sstatus.lobby" : "m.sstatus.game"));
+                ((TextWidget)slot.GetWidget("state")).SetText(LanguageManager.Get((server.State==ServerState.InLobby) ? "m.sstatus.lobby" : "m.sstatus.game"));
                 ((TextWidget)slot.GetWidget("players")).SetText(server.NumPlayers + "/4");
                 ((TextWidget)slot.GetWidget("ping")).SetText(server.Ping==-1 ? "?" : server.Ping.ToString());
             }

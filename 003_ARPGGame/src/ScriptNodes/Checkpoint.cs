@@ -27,7 +27,7 @@ namespace ARPGGame.ScriptNodes
 			// Only a non-client saves, and only when the Save parameter is true; clients just move
 			// their respawn point.
 			if (!Network.IsClient && (bool)Parameters[0].Value)
-				GameBase.Instance.SaveGame();
+				GameBase.Instance.SaveGame(false);
 		}
 		
 		public override SValue SerializeParameters()

@@ -327,11 +327,11 @@ namespace TiltedEditor.Layers {
         }
 
         /// <summary>
-        /// Draws only in the OVER_SELECTION pass. Light markers appear only while the layer is
+        /// Draws only in the PostAll pass. Light markers appear only while the layer is
         /// active, but selection boxes are always drawn.
         /// </summary>
         public override void OnDraw(Camera cam, WorldNode world, MouseEditorState mouseState, DrawState drawState) {
-            if (drawState != DrawState.OVER_SELECTION) {
+            if (drawState != DrawState.PostAll) {
                 return;
             }
             List<WorldLight> items = new List<WorldLight>();

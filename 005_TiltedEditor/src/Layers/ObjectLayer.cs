@@ -115,7 +115,7 @@ namespace TiltedEditor.Layers
 
 		public override void OnDraw(Camera cam, WorldNode world, MouseEditorState mouseState, DrawState drawState)
 		{
-			if (drawState != DrawState.GameView)
+			if (drawState != DrawState.PostAll)
 				return;
 
 			drawer.Begin(null, BlendMode.AlphaBlend);

@@ -120,7 +120,7 @@ namespace TiltedEditor.Layers
         /// </summary>
         public override IEnumerable GetSelectableObjects()
         {
-            return TiltedEditorForm.Instance.unfilteredScripts ?? TiltedEditorForm.Instance.scriptingListBox.Items;
+            return (IEnumerable)TiltedEditorForm.Instance.unfilteredScripts ?? TiltedEditorForm.Instance.scriptingListBox.Items;
         }
 
         public override ListBox GetObjectListBox()
@@ -144,7 +144,7 @@ namespace TiltedEditor.Layers
         /// </summary>
         public override void OnDraw(Camera cam, WorldNode world, MouseEditorState mouseState, DrawState drawState)
         {
-            if (drawState != DrawState.WorldOverlay)
+            if (drawState != DrawState.PostAll)
                 return;
     
             // Draw world items
@@ -668,10 +668,10 @@ namespace TiltedEditor.Layers
             // count into every selected node. With selectedItems briefly null, that handler
             // returns early, so filling the panel never pushes this node's count onto the rest of
             // the selection. Keep the restore on the next lines.
-            var tmp = selectedItems;
+            var tmpSel = selectedItems;
             selectedItems = null;
             TiltedEditorForm.Instance.nodeTriggerTimes.Value = selNode.TriggerTimes;
-            selectedItems = tmp;
+            selectedItems = tmpSel;
 
             #endregion
             #region Rebuild Script Properties
@@ -986,6 +986,16 @@ namespace TiltedEditor.Layers
         public override bool CheckIsValidItem(WorldObject obj)
         {
             return obj is BaseScriptNode;
+        }
+
+        public override IWorldItemProducer GetItemProducer(string name)
+        {
+            foreach (IWorldItemProducer type in TiltedEditorForm.Instance.scriptingListBox.Items)
+            {
+                if (type.Name == name)
+                    return type;
+            }
+            return null;
         }
 
         /// <summary>

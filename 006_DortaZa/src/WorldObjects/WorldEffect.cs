@@ -68,7 +68,7 @@ namespace DortaZa.WorldObjects
 			get { return light; }
 		}
 
-		public WorldEffect(Vector2 pos, Sprite sprite, int layer, Light light = null)
+		public WorldEffect(Vector2 pos, Sprite sprite, int layer = 26, Light light = null)
 		{
 			this.pos = pos;
 			this.sprite = sprite;

@@ -1370,7 +1370,7 @@ namespace ARPGGame.Behaviors.Enemies.Composite
                 {
                     // The trail is drawn from the old position, so it must run before the position
                     // changes.
-                    DortaZa.ParticleSystem.Instance.SpawnParticleLine(this.actor.Position, pos, this.actor.Sprite, 1, 0f, 0f, this.actor.Layer, new DortaZa.Color(255, 255, 255, 127));
+                    ParticleSystem.Instance.SpawnParticleLine(this.actor.Position, pos, this.actor.Sprite, 1, 0f, 0f, this.actor.Layer, new DortaZa.Color(255, 255, 255, 127));
                 }
 
                 this.actor.Position = pos;

@@ -226,7 +226,7 @@ namespace ARPGGame.Behaviors.Players.Knight
 							healedPlayers++;
 
 							if (player.IsLocalPlayer)
-								player.ChangeHealth(this.healAmount, this.healAmount * 10);
+								player.ChangeHealth(this.healAmount);
 							else
 								Network.SendToPeer(player.PeerID, "Healed", player.PeerID, this.healAmount);
 						}

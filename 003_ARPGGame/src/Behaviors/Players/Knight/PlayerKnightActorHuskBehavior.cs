@@ -153,7 +153,7 @@ namespace ARPGGame.Behaviors.Players.Knight
 
         public override IBuff GetHitEffect(uint effectId)
         {
-            if (effectId == (uint) HitEffect.STUN) return new StunHitEffect(2 * 1000, bashEffect);
+            if (effectId == 4u) return new StunHitEffect(2 * 1000, bashEffect);
             return null;
         }
 

@@ -385,7 +385,7 @@ namespace ARPGGame.Behaviors.Players.Thief
                         // Bodies whose first fixture collides with every category except Cat5 are
                         // skipped by the chain ray. The chain assumes such bodies have at least
                         // one fixture.
-                        if (obj.PhysicsBody != null && obj.PhysicsBody.FixtureList[0].CollidesWith == (Category.All & ~Category.Cat5)) return true;
+                        if (obj.PhysicsBody != null && obj.PhysicsBody.FixtureList[0].CollidesWith == (FarseerPhysics.Dynamics.Category.All & ~FarseerPhysics.Dynamics.Category.Cat5)) return true;
                         return false;
                     });
 

@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using DortaZa;
 using Audio = DortaZa.Audio;
-using Networking = DortaZa.Networking;
 using WorldObjects = DortaZa.WorldObjects;
 
 namespace ARPGGame.Behaviors.Players.Wizard
 {
+    using Networking = DortaZa.Networking;
     class PlayerWizardActorBehavior : PlayerActorBehavior
     {
         #region Static Configuration
@@ -291,7 +291,7 @@ namespace ARPGGame.Behaviors.Players.Wizard
 
                     // Each marker gets its own copy of the sprite so that its animation runs on
                     // its own.
-                    var meteorMarker = new WizardMeteorMarker(target, this.meteorMarker.Copy());
+                    var meteorMarker = new MeteorMarker(target, this.meteorMarker.Copy());
                     EnemyHiveMind.Instance.BaseWorld.Place(target.X, target.Y, meteorMarker, false);
                 }
             }

@@ -152,7 +152,7 @@ namespace ARPGGame.Behaviors.Players.Wizard
                     EnemyHiveMind.Instance.BaseWorld.Place(target.X, target.Y, meteor, false);
                     // Each marker gets its own sprite copy so that markers on screen animate on
                     // their own and do not share frame state.
-                    WizardMeteorMarker marker = new WizardMeteorMarker(target, meteorMarker.Copy());
+                    MeteorMarker marker = new MeteorMarker(target, meteorMarker.Copy());
                     EnemyHiveMind.Instance.BaseWorld.Place(target.X, target.Y, marker, false);
                 }
             }
