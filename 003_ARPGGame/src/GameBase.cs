@@ -266,7 +266,7 @@ namespace ARPGGame
             physics.Reset();
             eventSystem.Clear();
             // world is null at this point, so this particle system is not tied to a world.
-            // ClearLevel makes a new one once the level exists.
+            // The menu level and ClearLevel make a new one once their level exists.
             particleSystem = new ParticleSystem(world);
 
             AchievementManager.Instance.Initialize();
@@ -305,6 +305,7 @@ namespace ARPGGame
                     // this gives Next(0) + 1 = 1.
                     countMenu = EnemyHiveMind.Random.Next(countMenu - 1) + 1;
                     mapObs = lvlList.LoadLevel(world, this.WorldDrawer, "levels/menu_" + countMenu + ".xml");
+                    particleSystem = new ParticleSystem(world);
                     new Pathfinder(world);
                     cam.Reset(new MenuCameraBehaviour(), true);
                 }

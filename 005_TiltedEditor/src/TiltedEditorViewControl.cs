@@ -359,6 +359,8 @@ namespace TiltedEditor
 			cam.SetSize(w, h);
 			cam.LookAt(ppos.X, ppos.Y);
 
+			// Mono may scale the form inside InitializeComponent, before the layers exist.
+			if (TiltedEditorForm.Instance.Layers != null)
             foreach (var layer in TiltedEditorForm.Instance.Layers)
 				layer.Resize(w, h);
 
