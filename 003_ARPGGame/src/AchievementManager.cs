@@ -122,7 +122,7 @@ namespace ARPGGame
 
         private Boolean CanAwardAchievement()
         {
-            return false;
+            return true;
         }
     }
 }

@@ -166,13 +166,15 @@ namespace TiltedEditor
 
             var fpsTimer = Stopwatch.StartNew();
             fpsTimer.Start();
-            // Idle redraws are throttled to one per 8 ms or more, about 125 fps at most.
+            // Idle redraws are throttled to one per 8 ms or more, about 125 fps at most. The frame
+            // is painted at once: under Mono a paint queued from Idle keeps the other controls from
+            // being laid out and painted.
             Application.Idle += (param0, param1) =>
                 {
                     while (fpsTimer.ElapsedMilliseconds < 8)
                         System.Threading.Thread.Sleep(1);
                     fpsTimer.Restart();
-                    Invalidate();
+                    Refresh();
                 };
 
             foreach (var layer in TiltedEditorForm.Instance.Layers)

@@ -550,7 +550,7 @@ namespace ARPGGame.Menus
 			case AnnounceTextType.SubTitle:
 				announceTextSubTitle.Visible = true;
 				announceTextSubTitle.SetText(text);
-				announceTextSubTitle.Text.StringColor = new Color(announceTextTitle.Text.StringColor, (byte)255);
+				announceTextSubTitle.Text.StringColor = new Color(announceTextSubTitle.Text.StringColor, (byte)255);
 				announceTextSubTitleTime = time;
 				break;
 			// Text and SystemText share one widget, so a new announcement replaces the current

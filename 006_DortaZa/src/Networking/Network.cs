@@ -90,6 +90,7 @@ namespace DortaZa.Networking
 
         public static void JoinGame(string id, string host, int port, Action onJoined, Action<int, string> onDisconnect)
         {
+            IsClient = true;
             Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             IAsyncResult connecting = socket.BeginConnect(host, port, null, null);
             if (!connecting.AsyncWaitHandle.WaitOne(connectTimeout))
@@ -102,7 +103,6 @@ namespace DortaZa.Networking
             appId = id;
             joined = onJoined;
             disconnected = onDisconnect;
-            IsClient = true;
             Peer peer = new Peer { Id = 0, Socket = socket, Inbox = incoming };
             peers[0] = peer;
             StartReceiving(peer);

@@ -170,7 +170,7 @@ namespace ARPGGame.Behaviors.Players.Ranger
                     // arrows gives 100 ms each; with a sprite shorter than spreadArrows ms this is
                     // 0.
                     spreadWaveCounter = channelingSprite.Length/spreadArrows;
-                    Network.SendToAll("RangerSpread", actor.Position);
+                    Network.SendToAll("RangerSpread");
                 }
 
                 //shoot
