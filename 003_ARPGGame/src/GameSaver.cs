@@ -168,7 +168,7 @@ namespace ARPGGame
             SObject flags = svGame.Get("flags").GetObject();
             foreach(var flag in flags)
             {
-                SetGlobalFlag.GlobalFlags.Add(flag.Key, flag.Value.GetBoolean());
+                SetGlobalFlag.GlobalFlags[flag.Key] = flag.Value.GetBoolean();
             }
 
             var modData = svGame.Get("modifiers").GetObject();

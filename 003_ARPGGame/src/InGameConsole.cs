@@ -444,7 +444,7 @@ namespace ARPGGame
                         break;
                     case "zoom":
                         int zm;
-                        if (parts.Length < 1 || !int.TryParse(parts[1], out zm))
+                        if (parts.Length < 2 || !int.TryParse(parts[1], out zm))
                             break;
 
                         var cam = this.game.game.cam;
@@ -458,7 +458,7 @@ namespace ARPGGame
                         break;
                     case "time":
                         float time;
-                        if (parts.Length < 1 || !float.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out time))
+                        if (parts.Length < 2 || !float.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out time))
                             break;
 
                         this.game.timeScale = time;

@@ -90,6 +90,8 @@ namespace TiltedEditor
 			}
 
 			ClearSelectedItems();
+			// Removals wait for the next UpdateFinalize; the history snapshot must not hold them.
+			TiltedEditorForm.Instance.RefreshWorld();
 			TiltedEditorForm.Instance.AddHistory("Deleted " + ActionObjectName);
 		}
 		#endregion

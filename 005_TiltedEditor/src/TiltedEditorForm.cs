@@ -64,7 +64,7 @@ namespace TiltedEditor
 		private List<ToolStripTextBox> filters;
 
 		/// <summary>
-		/// Null means the base game assets; SetMod maps the name "assets" to null.
+		/// Null means the base game assets; SetMod maps the name "assets" and the asset folder to null.
 		/// </summary>
 		private string currMod = null;
 
@@ -156,7 +156,7 @@ namespace TiltedEditor
 		/// same mod skips the reload.
 		/// </summary>
 		private void SetMod(string mod) {
-			if(mod == "assets") {
+			if(mod == "assets" || (mod != null && Path.GetFullPath(mod) == Settings.AssetPath)) {
 				mod = null;
 			}
 			if(currMod != mod) {
@@ -604,7 +604,7 @@ namespace TiltedEditor
 			// Reads whichever class item is checked; SetClass keeps at most one checked. With none
 			// checked the value is "none".
 			if (paladinToolStripMenuItem.Checked) 
-				sb.Append("paladin");
+				sb.Append("knight");
 			else if (wizardToolStripMenuItem.Checked) 
 				sb.Append("wizard");
 			else if (rangerToolStripMenuItem.Checked) 

@@ -1100,13 +1100,7 @@ namespace TiltedEditor
 
 	        world.ExecuteOnAllChildLeafs(leaf =>
 	            {
-	                if (leaf.Bounds.Left < bounds.Left) bounds.X = leaf.Bounds.Left;
-	                // Width and Height are recomputed against the current Left and Top. Growth on
-	                // the left or top without a later Right or Bottom update shifts the far edge
-	                // along with it.
-	                if (leaf.Bounds.Right > bounds.Right) bounds.Width = leaf.Bounds.Right - bounds.Left;
-	                if (leaf.Bounds.Top < bounds.Top) bounds.Y = leaf.Bounds.Top;
-	                if (leaf.Bounds.Bottom > bounds.Bottom) bounds.Height = leaf.Bounds.Bottom - bounds.Top;
+	                bounds = RectangleF.Union(bounds, leaf.Bounds);
 	            });
 
 	        int img_w = (int)(bounds.Width * cam.ScaleFact);

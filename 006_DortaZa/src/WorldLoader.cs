@@ -426,7 +426,7 @@ namespace DortaZa
                 objects[savedId] = obj;
             }
             loaded.Add(obj);
-            world.Place(obj.Position.X, obj.Position.Y, obj, true);
+            world.Place(obj.Position.X, obj.Position.Y, obj, false);
         }
     }
 }

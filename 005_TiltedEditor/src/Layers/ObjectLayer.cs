@@ -423,6 +423,8 @@ namespace TiltedEditor.Layers
 				world.Remove(item);
 
 			ClearSelectedItems();
+			// Removals wait for the next UpdateFinalize; the history snapshot must not hold them.
+			TiltedEditorForm.Instance.RefreshWorld();
 			TiltedEditorForm.Instance.AddHistory("Deleted " + ActionObjectName);
 		}
 		public override void Nudge(float x, float y)
