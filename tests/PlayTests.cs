@@ -1,12 +1,18 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Xml.Linq;
 using ARPGGame;
+using ARPGGame.Behaviors;
+using ARPGGame.ScriptNodes;
 using ARPGGame.WorldItemBehaviors;
 using DortaZa;
 using DortaZa.Drawing;
+using DortaZa.WorldObjects;
 using DortaZa.WorldObjects.WorldObjectProducers;
+using OpenTK;
 using Xunit;
 
 namespace Tests
@@ -18,13 +24,78 @@ namespace Tests
             var game = new GameBase(1280, 720);
             game.GameModifiers = new GameModifiers();
             var factory = new BehaviorFactory();
-            game.resources = new ResourceBank(factory, new ResourceContext(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "assets")));
+            // A full path, as the game gives it: resources are named by their path relative to this one.
+            game.resources = new ResourceBank(factory, new ResourceContext(new DirectoryInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "assets")).FullName));
             factory.ResourceBank = game.resources;
             game.resources.AddCustomResourceLoader(new GibStyleLoader(game.resources));
             var player = new PlayerInfo("Ann", new SharedPlayerInfo(), pc, 0, new PlayerTweakData(null), 0, 0, local);
             game.Players = new GamePlayers(new List<PlayerInfo> { player });
             player.Initialize();
             return game;
+        }
+
+        // The bank as InitializeResources fills it, and the campaign's first level as ClearLevel loads it.
+        static GameBase PlayFirstLevel(PlayerClass pc)
+        {
+            GameBase game = MakeGame(pc);
+            new EventSystem("LevelLoaded");
+            new PhysicsSystem(null);
+            new EnemyHiveMind(new Camera(1280, 720, 64f, null));
+            game.resources.AddCustomResourceLoader(new SpeechStyleLoader(game.resources));
+            game.resources.LoadBaseResources();
+            game.lvlList = new LevelList(game.resources.Context, "levels.xml");
+            game.lvlList.SetLevel(game.lvlList.StartLevel, 0, null, null);
+            game.world = new WorldNodeLeaf(null, new Point(0, 0));
+            game.mapObs = game.lvlList.LoadLevel(game.world, new WorldDrawer(new RenderSettings(), null));
+            game.spawnPos = game.lvlList.StartPoint.Item1;
+            EnemyHiveMind.Instance.BaseWorld = game.world;
+            // As Update does first: the level spreads over several leaves under one root.
+            while (game.world.Parent != null)
+                game.world = game.world.Parent;
+            // CheckFinishedLoading wakes the whole world and runs it once before the players spawn.
+            game.world.Ping(new RectangleF(float.MinValue / 2, float.MinValue / 2, float.MaxValue, float.MaxValue), 0);
+            game.world.Update(0);
+            game.world.UpdateFinalize();
+            return game;
+        }
+
+        static IEnumerable<WorldObject> Objects(WorldNode world)
+        {
+            var all = new List<WorldObject>();
+            world.ExecuteOnAllChildLeafs(leaf => all.AddRange(leaf.AllItems()));
+            return all;
+        }
+
+        [Fact]
+        public void TheFirstCampaignLevelLoadsWithItsStartItemsAndEnemiesWhoseBodiesAreOn()
+        {
+            GameBase game = PlayFirstLevel(PlayerClass.KNIGHT);
+
+            var enemies = Objects(game.world).OfType<WorldActor>().Where(a => a.Behavior is BaseEnemyBehavior).ToList();
+            Assert.Equal("level_1", game.lvlList.LevelID);
+            Assert.Equal(new Vector2(-7, 0), game.spawnPos);
+            Assert.Equal(10, enemies.Count);
+            Assert.All(enemies, e => Assert.True(e.PhysicsBody.Enabled));
+            Assert.Equal(20, Objects(game.world).OfType<WorldItem>().Count());
+        }
+
+        [Fact]
+        public void APlayerWhoDiesAfterACheckpointRespawnsThere()
+        {
+            GameBase game = PlayFirstLevel(PlayerClass.WARLOCK);
+            PlayerInfo plr = game.Players[0];
+            plr.Lives = 3;
+            plr.LoadingLevel = false;
+            game.SpawnPlayer(plr, game.GetSpawnPos(plr));
+
+            Objects(game.world).OfType<Checkpoint>().Single().Execute();
+            plr.ChangeHealth(-plr.Health);
+            game.PlayerDeath(plr.PeerID, 500);
+            game.PlayerDeath(plr.PeerID, 0);
+
+            Assert.False(plr.Dead);
+            Assert.Equal(2, plr.Lives);
+            Assert.Equal(new Vector2(12, 3), plr.Actor.Position);
         }
 
         [Fact]

@@ -49,6 +49,7 @@ namespace ARPGGame
         WorldNode minimapWorld;
         MinimapObscurer minimapObscurer;
         Camera minimapCam;
+        bool[,] floor = new bool[20, 20];
 
         public WorldDrawer(RenderSettings settings, MenuDrawer menuDrawer)
         {
@@ -356,7 +357,6 @@ namespace ARPGGame
             minimapWorld.GetNodesWithin(nodes, new RectangleF(minimapCam.X - 10, minimapCam.Y - 10, minimapCam.W + 20, minimapCam.H + 20), false);
             Color color = new Color(255, 255, 255, (int)(MinimapOpacity * 255));
             Color floorColor = new Color(Color.Gray, (int)(MinimapOpacity * 255));
-            bool[,] floor = new bool[20, 20];
             drawer.Begin();
             foreach (WorldNodeLeaf leaf in nodes)
             {
@@ -510,22 +510,7 @@ namespace ARPGGame
 
                     short[][] borderMap = null;
                     if (tileset.Borders != null && RenderSettings.TileBorders)
-                    {
-                        borderMap = leaf.Borders(tileset.Level);
-                        if (borderMap == null)
-                        {
-                            borderHelper.Configure(tileset, leaf, tilemap);
-                            borderMap = new short[20 / multHeight][];
-                            for (int j = 0; j < 20 / multHeight; j++)
-                            {
-                                borderMap[j] = new short[20 * multHeight];
-                                for (int n = 0; n < 20 * multHeight; n++)
-                                    borderMap[j][n] = borderHelper.GetTileBorder(j, n);
-                            }
-                            leaf.SetBorders(tileset.Level, borderMap);
-                            borderHelper.Configure(null, null, null);
-                        }
-                    }
+                        borderMap = borderHelper.GetBorders(tileset, leaf, tilemap);
 
                     for (int rrow = 0; rrow < 20 * multHeight; ++rrow)
                     {

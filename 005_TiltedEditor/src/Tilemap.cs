@@ -140,34 +140,10 @@ namespace TiltedEditor
 
 					short[][] borderMap = null;
 
+					// Update clears the border cache for every leaf it paints, so it is rebuilt
+					// here on the next draw.
 					if (tileset.Borders != null && showBorders)
-					{
-						borderMap = leaf.Borders(tileset.Level);
-
-						// Borders are cached per leaf and level; Update clears the cache for every
-						// leaf it paints, so it is rebuilt here on the next draw.
-						if (borderMap == null)
-						{
-							borderHelper.Configure(tileset, leaf, tilemap);
-							borderMap = new short[20 / multHeight][];
-
-							for (int j = 0; j < 20 / multHeight; j++)
-							{
-								borderMap[j] = new short[20 * multHeight];
-
-								for (int n = 0; n < 20 * multHeight; n++)
-								{
-									borderMap[j][n] = borderHelper.GetTileBorder(j, n);
-								}
-							}
-
-							leaf.SetBorders(tileset.Level, borderMap);
-
-							// Releases the leaf and tilemap so the helper holds no reference
-							// between frames.
-							borderHelper.Configure(null, null, null);
-						}
-					}
+						borderMap = borderHelper.GetBorders(tileset, leaf, tilemap);
 
 					// Rows run over the taller axis: an isometric leaf is 10 columns by 40 rows, a
 					// flat one 20 by 20, so the tilemap is indexed [column][row].

@@ -75,6 +75,32 @@ namespace DortaZa.Drawing
             this.tiles = tiles;
         }
 
+        /// <summary>
+        /// The leaf's border map for the tileset's level, indexed [column][row]. Borders are cached
+        /// per leaf and level; a leaf without one gets it built here.
+        /// </summary>
+        public short[][] GetBorders(Tileset tileset, WorldNodeLeaf leaf, TilemapTile[][] tilemap)
+        {
+            short[][] borderMap = leaf.Borders(tileset.Level);
+            if (borderMap != null)
+                return borderMap;
+
+            int multHeight = tileset.Isometric ? 2 : 1;
+            Configure(tileset, leaf, tilemap);
+            borderMap = new short[20 / multHeight][];
+            for (int j = 0; j < 20 / multHeight; j++)
+            {
+                borderMap[j] = new short[20 * multHeight];
+                for (int n = 0; n < 20 * multHeight; n++)
+                    borderMap[j][n] = GetTileBorder(j, n);
+            }
+            leaf.SetBorders(tileset.Level, borderMap);
+
+            // Releases the leaf and tilemap so the helper holds no reference between frames.
+            Configure(null, null, null);
+            return borderMap;
+        }
+
         private bool GetT(int x, int y, TilesetBorder dir)
         {
             var idx = dir switch
