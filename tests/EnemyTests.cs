@@ -17,12 +17,14 @@ namespace Tests
             protected override bool DoUpdate(int ms) { return false; }
         }
 
-        private static Enemy Spawn(int hp)
+        private static Enemy Spawn(int hp, bool boss = false)
         {
             new PhysicsSystem(null);
             new EnemyHiveMind(null);
             var data = new SObject();
             data.Set("hp", hp);
+            if (boss)
+                data.Set("boss", true);
             var enemy = new Enemy(new BehaviorData("test", data, new Dictionary<string, SObject>()));
             var model = new CollisionModel(true, false, false, 0f, 1f);
             model.AddCircle(Vector2.Zero, 0.25f);
@@ -52,6 +54,28 @@ namespace Tests
             Assert.True(enemy.IsDead);
             Assert.False(enemy.Damaged(null, 10, null, true));
             Assert.True(enemy.Update(16, enemy.Actor, enemy.Actor.PhysicsBody));
+        }
+    
+        [Fact]
+        public void ABossFiresEachHealthShareEventOnceInOrderAndThenItsDeath()
+        {
+            var game = PlayTests.MakeGame(ARPGGame.PlayerClass.KNIGHT);
+            game.menus = new ARPGGame.MenuList(game);
+            var events = new EventSystem("Boss 75%", "Boss 50%", "Boss 25%", "Boss Died");
+            var fired = new List<string>();
+            foreach (var name in events.GameEvents)
+                events.Subscibe(name, () => fired.Add(name));
+            var boss = Spawn(100, true);
+            boss.HibernateAI = true;
+
+            boss.Damaged(null, 30, null, true);
+            boss.Update(16, boss.Actor, boss.Actor.PhysicsBody);
+            boss.Update(16, boss.Actor, boss.Actor.PhysicsBody);
+            Assert.Equal(new[] { "Boss 75%" }, fired);
+
+            boss.Damaged(null, 70, null, true);
+            Assert.True(boss.Update(16, boss.Actor, boss.Actor.PhysicsBody));
+            Assert.Equal(new[] { "Boss 75%", "Boss 50%", "Boss 25%", "Boss Died" }, fired);
         }
     }
 }

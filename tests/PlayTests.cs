@@ -19,7 +19,7 @@ namespace Tests
 {
     public class PlayTests
     {
-        static GameBase MakeGame(PlayerClass pc, bool local = true)
+        internal static GameBase MakeGame(PlayerClass pc, bool local = true)
         {
             var game = new GameBase(1280, 720);
             game.GameModifiers = new GameModifiers();
@@ -110,6 +110,21 @@ namespace Tests
             knight.ChangeHealth(-50);
             Assert.Equal(0, knight.Health);
             Assert.True(knight.Dead);
+        }
+
+        [Fact]
+        public void APlayersHitsOnEnemiesCountAsDamageDone()
+        {
+            GameBase game = PlayFirstLevel(PlayerClass.WARLOCK);
+            PlayerInfo plr = game.Players[0];
+            plr.LoadingLevel = false;
+            game.SpawnPlayer(plr, game.GetSpawnPos(plr));
+            var enemies = Objects(game.world).OfType<WorldActor>().Where(a => a.Behavior is BaseEnemyBehavior).ToList();
+
+            enemies[0].Hit(plr.Actor, 3, null, true);
+            enemies[1].Hit(null, 5, null, true);
+
+            Assert.Equal(3, plr.Statistics.TotalDamageDone());
         }
 
         class Money : WorldItemMoneyBehavior

@@ -915,8 +915,10 @@ namespace ARPGGame
                         mapObs.Update(ms);
                     using (Profiler.Profiler.ProfileScope("ParticleSystem.Update"))
                         particleSystem.Update(ms);
-                    physics.BeginStep(ms);
-                    physics.FinishStep();
+                    using (Profiler.Profiler.ProfileScope("Physics.BeginStep"))
+                        physics.BeginStep(ms);
+                    using (Profiler.Profiler.ProfileScope("Physics.FinishStep"))
+                        physics.FinishStep();
                     using (Profiler.Profiler.ProfileScope("WorldNode.Update"))
                         world.Update(ms);
                     using (Profiler.Profiler.ProfileScope("WorldNode.UpdateFinalize"))

@@ -107,6 +107,7 @@ namespace ARPGGame
         }
 
         public void KilledEnemy() { current.EnemiesKilled++; }
+        public void DealtDamage(int dmg) { current.DamageDone += dmg; }
         public void TookDamage(int dmg) { current.DamageTaken += dmg; }
         public void Died() { current.Deaths++; }
         public void Moved(float distance) { current.DistanceMoved += distance; }

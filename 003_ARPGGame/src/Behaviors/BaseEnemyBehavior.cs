@@ -44,6 +44,8 @@ namespace ARPGGame.Behaviors
         private LootTable loot;
         private GibStyle gib;
         private bool boss;
+        private int bossEventsFired;
+        private static readonly float[] BossEventShares = { 0.75f, 0.5f, 0.25f };
 
         public WorldActor Actor { get { return actor; } }
         public WorldActor Target { get { return target; } }
@@ -122,6 +124,10 @@ namespace ARPGGame.Behaviors
 
         public override bool Update(int ms, WorldActor worldActor, Body body)
         {
+            // Each share's event fires once, in order, even when one hit passes several.
+            while (boss && bossEventsFired < BossEventShares.Length && Health <= BossEventShares[bossEventsFired])
+                EventSystem.Instance.FireEvent("Boss " + (int)(BossEventShares[bossEventsFired++] * 100) + "%");
+
             if (IsDead)
             {
                 Die();
@@ -295,6 +301,9 @@ namespace ARPGGame.Behaviors
 
             Vector2 dir = attacker == null ? Vector2.Zero : actor.Position - attacker.Position;
             DamagedFromNet(dmg, dir, buff);
+            PlayerActorBehavior player = att == null ? null : att.Behavior as PlayerActorBehavior;
+            if (player != null && player.PlayerInfo != null)
+                player.PlayerInfo.Statistics.DealtDamage(dmg);
 
             if (Health <= 0f)
             {
@@ -344,6 +353,8 @@ namespace ARPGGame.Behaviors
                 WorldGib.SpawnGibs(actor.Position, gib, 1f);
             if (loot != null && !Network.IsClient)
                 loot.SpawnLoot(EnemyHiveMind.Instance.BaseWorld, actor.Position);
+            if (boss)
+                EventSystem.Instance.FireEvent("Boss Died");
         }
 
         public override void Heal(int amnt)

@@ -2,7 +2,6 @@ using FarseerPhysics.Dynamics;
 using System.Collections.Generic;
 using System.Drawing;
 using DortaZa;
-using Color = DortaZa.Color;
 using DortaZa.WorldObjects;
 using OpenTK;
 

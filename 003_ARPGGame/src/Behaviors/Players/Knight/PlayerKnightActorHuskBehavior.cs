@@ -4,6 +4,7 @@ using OpenTK;
 using DortaZa;
 using DortaZa.Audio;
 using DortaZa.WorldObjects;
+using HitEffect = ARPGGame.ActorBehaviors.HitEffects.HitEffects;
 
 namespace ARPGGame.Behaviors.Players.Knight
 {
@@ -153,7 +154,7 @@ namespace ARPGGame.Behaviors.Players.Knight
 
         public override IBuff GetHitEffect(uint effectId)
         {
-            if (effectId == 4u) return new StunHitEffect(2 * 1000, bashEffect);
+            if (effectId == (uint) HitEffect.Stun) return new StunHitEffect(2 * 1000, bashEffect);
             return null;
         }
 
