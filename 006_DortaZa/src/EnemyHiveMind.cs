@@ -13,7 +13,22 @@ namespace DortaZa
         public static bool InEditor;
 
         public Camera Camera { get; private set; }
-        public WorldNode BaseWorld { get; set; }
+        private WorldNode baseWorld;
+
+        /// <summary>
+        /// The root of the world tree that holds the node it was given, so that searches and the
+        /// pathfinder cover the whole level.
+        /// </summary>
+        public WorldNode BaseWorld
+        {
+            get
+            {
+                while (baseWorld != null && baseWorld.Parent != null)
+                    baseWorld = baseWorld.Parent;
+                return baseWorld;
+            }
+            set { baseWorld = value; }
+        }
 
         public float EnemyHealthAll { get; set; }
         public float EnemyHealthMultiplier { get; set; }

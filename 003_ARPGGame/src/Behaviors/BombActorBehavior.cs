@@ -28,6 +28,7 @@ namespace ARPGGame.Behaviors {
             explodeTimer = explodeDelay;
             minRange = obj.Get("min-range").GetFloat();
             maxRange = obj.Get("max-range").GetFloat();
+            lookRange = aggroRange = maxRange;
             dmgRange = obj.Get("dmg-range").GetFloat();
             pulseStates = obj.Get("pulse-states").GetInteger();
             exploding = -1;
