@@ -9,6 +9,7 @@ using ARPGGame.WorldItemBehaviors;
 using DortaZa;
 using DortaZa.Drawing;
 using DortaZa.WorldObjects;
+using DortaZa.WorldObjects.ScriptNodes;
 using OpenTK;
 using Xunit;
 
@@ -135,6 +136,22 @@ namespace Tests
 
             KillBosses(game, bosses);
             Assert.Equal(achievement == null ? new string[0] : new[] { achievement }, fired);
+        }
+
+        [Fact]
+        public void TheKnightsLevelAnnouncesWhenItFallsToHalfHealth()
+        {
+            GameBase game = PlayLevel("level_5");
+            var half = Objects(game).OfType<GlobalEventTrigger>().Single(t => t.SerializeParameters().GetString() == "Boss 50%");
+            var knight = (BaseEnemyBehavior)Actors(game, "boss_knight")[0].Behavior;
+
+            while (knight.Health > 0.5f)
+            {
+                Assert.Equal(1, half.TriggerTimes);
+                knight.Actor.Hit(game.Players[0].Actor, 5);
+                Run(game, 20);
+            }
+            Assert.Equal(0, half.TriggerTimes);
         }
     }
 }
