@@ -1,106 +1,41 @@
 using System;
 using System.Collections.Generic;
-using System.Drawing;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using ARPGGame;
 using ARPGGame.Behaviors;
 using ARPGGame.Behaviors.Players;
 using ARPGGame.ScriptNodes;
-using ARPGGame.WorldItemBehaviors;
 using DortaZa;
-using DortaZa.Drawing;
 using DortaZa.WorldObjects;
 using DortaZa.WorldObjects.ScriptNodes;
 using OpenTK;
 using Xunit;
+using static Tests.PlayTests;
 
 namespace Tests
 {
     public class CompositeEnemyTests
     {
-        // The third level as the game starts it from its file ("l levels/level_3.xml"), with a warlock in it (a knight
-        // would block blows from the front).
+        // A warlock plays it (a knight would block blows from the front).
         static GameBase PlayThirdLevel()
         {
-            var game = new GameBase(1280, 720);
-            game.GameModifiers = new GameModifiers();
-            game.FreezeControls = true;
-            var factory = new BehaviorFactory();
-            game.resources = new ResourceBank(factory, new ResourceContext(new DirectoryInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "assets")).FullName));
-            factory.ResourceBank = game.resources;
-            game.resources.AddCustomResourceLoader(new GibStyleLoader(game.resources));
-            game.resources.AddCustomResourceLoader(new SpeechStyleLoader(game.resources));
-            var player = new PlayerInfo("Ann", new SharedPlayerInfo(), PlayerClass.WARLOCK, 0, new PlayerTweakData(null), 0, 0, true);
-            game.Players = new GamePlayers(new List<PlayerInfo> { player });
-            player.Initialize();
-            new EventSystem("LevelLoaded");
-            game.physics = new PhysicsSystem(null);
-            new EnemyHiveMind(new Camera(1280, 720, 64f, null));
-            EnemyHiveMind.Random = new System.Random(7);
-            game.resources.LoadBaseResources();
-            // Player damage asks the console whether god mode is on.
-            Type console = typeof(GameBase).Assembly.GetType("ARPGGame.InGameConsole");
-            console.GetField("Instance").SetValue(null, Activator.CreateInstance(console, true));
-            console.GetMethod("Initialize").Invoke(console.GetField("Instance").GetValue(null), new object[] { null, game.resources });
-            game.lvlList = new LevelList(game.resources.Context, "levels.xml");
-            game.lvlList.SetStart("levels/level_3.xml");
-            game.world = new WorldNodeLeaf(null, new Point(0, 0));
-            game.mapObs = game.lvlList.LoadLevel(game.world, new WorldDrawer(new RenderSettings(), null));
-            game.spawnPos = game.lvlList.StartPoint.Item1;
-            EnemyHiveMind.Instance.BaseWorld = game.world;
-            while (game.world.Parent != null)
-                game.world = game.world.Parent;
-            new Pathfinder(game.world);
-            Activator.CreateInstance(typeof(GameBase).Assembly.GetType("ARPGGame.ParticleSystem"), game.world);
-            player.LoadingLevel = false;
-            player.Rejuvenate();
-            game.SpawnPlayer(player, game.spawnPos);
-            game.world.Ping(new RectangleF(float.MinValue / 2, float.MinValue / 2, float.MaxValue, float.MaxValue), 0);
-            game.world.Update(0);
-            game.world.UpdateFinalize();
-            return game;
-        }
-
-        // The steps of GameBase.Update and Draw that move the world on, in 20 ms frames.
-        static void Run(GameBase game, int ms, Action eachFrame = null)
-        {
-            for (; ms > 0; ms -= 20)
-            {
-                EventSystem.Instance.Update(20);
-                game.world.Ping(new RectangleF(float.MinValue / 2, float.MinValue / 2, float.MaxValue, float.MaxValue), DateTime.Now.Ticks);
-                Pathfinder.Instance.GridStep(20);
-                game.physics.BeginStep(20);
-                game.physics.FinishStep();
-                game.world.Update(20);
-                game.world.UpdateFinalize();
-                Pathfinder.Instance.BeginPathfindStep();
-                Pathfinder.Instance.FinishPathfindStep();
-                eachFrame?.Invoke();
-            }
-        }
-
-        static List<WorldObject> Objects(GameBase game)
-        {
-            var all = new List<WorldObject>();
-            game.world.ExecuteOnAllChildLeafs(leaf => all.AddRange(leaf.AllItems()));
-            return all;
+            return PlayLevel("level_3", PlayerClass.WARLOCK);
         }
 
         static WorldActor Enemy(GameBase game, string name)
         {
-            return Objects(game).OfType<WorldActor>().Single(a => a.Producer.Name == "actors/enemies/" + name + ".xml");
+            return Objects(game.world).OfType<WorldActor>().Single(a => a.Producer.Name == "actors/enemies/" + name + ".xml");
         }
 
         static IEnumerable<WorldProjectile> Shots(GameBase game, WorldActor owner, int damage)
         {
-            return Objects(game).OfType<WorldProjectile>().Where(p => p.Owner == owner && p.Damage == damage);
+            return Objects(game.world).OfType<WorldProjectile>().Where(p => p.Owner == owner && p.Damage == damage);
         }
 
         static IEnumerable<WorldActor> Bats(GameBase game)
         {
-            return Objects(game).OfType<WorldActor>().Where(a => a.Producer.Name == "actors/enemies/bat.xml");
+            return Objects(game.world).OfType<WorldActor>().Where(a => a.Producer.Name == "actors/enemies/bat.xml");
         }
 
         static bool Suffers(GameBase game, string buff)
@@ -122,15 +57,15 @@ namespace Tests
         {
             GameBase game = PlayThirdLevel();
 
-            var enemies = Objects(game).OfType<WorldActor>().Where(a => a.Behavior is BaseEnemyBehavior).ToList();
+            var enemies = Objects(game.world).OfType<WorldActor>().Where(a => a.Behavior is BaseEnemyBehavior).ToList();
             Assert.Equal(new Vector2(-8, 5), game.spawnPos);
             Assert.Equal(new[] { "brute", "imp", "sentry", "totem", "warlock" }, enemies.Where(e => e.Behavior.GetType().Name == "CompositeActorBehavior")
                 .Select(e => e.Producer.Name.Substring("actors/enemies/composite_".Length).Replace(".xml", "")).OrderBy(n => n));
             Assert.Equal(2, enemies.Count(e => e.Behavior.GetType().Name == "BombActorBehavior"));
             Assert.Equal(7, enemies.Count);
             Assert.All(enemies, e => Assert.True(e.PhysicsBody.Enabled));
-            Assert.Equal(4, Objects(game).OfType<PathNode>().Count(n => n.Enabled));
-            Assert.Equal("level_4", Objects(game).OfType<LevelExitArea>().Single().Parameters[0].Value);
+            Assert.Equal(4, Objects(game.world).OfType<PathNode>().Count(n => n.Enabled));
+            Assert.Equal("level_4", Objects(game.world).OfType<LevelExitArea>().Single().Parameters[0].Value);
         }
 
         [Fact]
@@ -159,7 +94,7 @@ namespace Tests
                 warlock.Hit(plr.Actor, 2);
             float hurt = warlock.Behavior.Health;
             int nova = 0;
-            var nodes = Objects(game).OfType<PathNode>().Select(n => n.Position).ToList();
+            var nodes = Objects(game.world).OfType<PathNode>().Select(n => n.Position).ToList();
 
             Assert.True(plr.Health < plr.MaxHealth);
             Assert.True(Suffers(game, "buffs/slow.xml"));
@@ -189,7 +124,7 @@ namespace Tests
             Run(game, 3500, () =>
             {
                 plr.Rejuvenate();
-                marked |= Objects(game).OfType<WorldEffect>().Any(e => (e.Position - plr.Actor.Position).Length < 0.3f);
+                marked |= Objects(game.world).OfType<WorldEffect>().Any(e => (e.Position - plr.Actor.Position).Length < 0.3f);
                 fixedInPlace |= totem.PhysicsBody.IsStatic;
                 seekers.UnionWith(Shots(game, totem, 5));
             });
@@ -224,7 +159,7 @@ namespace Tests
             Run(game, 3000, taken);
             Assert.Contains(4, blows);
             Assert.Contains(blows, b => b >= 15);
-            Assert.DoesNotContain(imp, Objects(game));
+            Assert.DoesNotContain(imp, Objects(game.world));
         }
 
         [Fact]
@@ -233,14 +168,14 @@ namespace Tests
             GameBase game = PlayThirdLevel();
             PlayerInfo plr = game.Players[0];
             Run(game, 1000);
-            WorldActor bomb = Objects(game).OfType<WorldActor>().Single(a => a.Producer.Name == "actors/enemies/bomb.xml" && a.Position.X > 0);
+            WorldActor bomb = Objects(game.world).OfType<WorldActor>().Single(a => a.Producer.Name == "actors/enemies/bomb.xml" && a.Position.X > 0);
             plr.Actor.Position = bomb.Position + new Vector2(0f, 2f);
 
             Run(game, 2000);
-            Assert.Contains(bomb, Objects(game));
+            Assert.Contains(bomb, Objects(game.world));
             plr.Actor.Position = bomb.Position + new Vector2(0f, 1f);
             Run(game, 1000);
-            Assert.DoesNotContain(bomb, Objects(game));
+            Assert.DoesNotContain(bomb, Objects(game.world));
             Assert.True(Suffers(game, "buffs/burn.xml"));
         }
 
@@ -249,8 +184,8 @@ namespace Tests
         {
             GameBase game = PlayThirdLevel();
             PlayerInfo plr = game.Players[0];
-            var enemies = Objects(game).OfType<WorldActor>().Where(a => a.Behavior is BaseEnemyBehavior).ToList();
-            int items = Objects(game).OfType<WorldItem>().Count();
+            var enemies = Objects(game.world).OfType<WorldActor>().Where(a => a.Behavior is BaseEnemyBehavior).ToList();
+            int items = Objects(game.world).OfType<WorldItem>().Count();
 
             foreach (var e in enemies)
             {
@@ -259,11 +194,11 @@ namespace Tests
             }
             Run(game, 20);
             // Only the imp has its drop due: a coin for every 5 points of damage.
-            Assert.Equal(items + 1, Objects(game).OfType<WorldItem>().Count());
+            Assert.Equal(items + 1, Objects(game.world).OfType<WorldItem>().Count());
             foreach (var e in enemies)
                 e.Hit(plr.Actor, 1000);
             Run(game, 20);
-            Assert.Empty(enemies.Intersect(Objects(game)));
+            Assert.Empty(enemies.Intersect(Objects(game.world)));
         }
     }
 }

@@ -59,8 +59,7 @@ namespace Tests
         [Fact]
         public void ABossFiresEachHealthShareEventOnceInOrderAndThenItsDeath()
         {
-            var game = PlayTests.MakeGame(ARPGGame.PlayerClass.KNIGHT);
-            game.menus = new ARPGGame.MenuList(game);
+            PlayTests.MakeGame(ARPGGame.PlayerClass.KNIGHT);
             var events = new EventSystem("Boss 75%", "Boss 50%", "Boss 25%", "Boss Died");
             var fired = new List<string>();
             foreach (var name in events.GameEvents)

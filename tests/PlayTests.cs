@@ -31,20 +31,22 @@ namespace Tests
             var player = new PlayerInfo("Ann", new SharedPlayerInfo(), pc, 0, new PlayerTweakData(null), 0, 0, local);
             game.Players = new GamePlayers(new List<PlayerInfo> { player });
             player.Initialize();
+            game.menus = new MenuList(game);
             return game;
         }
 
-        // The bank as InitializeResources fills it, and the campaign's first level as ClearLevel loads it.
-        static GameBase PlayFirstLevel(PlayerClass pc)
+        // The bank as InitializeResources fills it, and a campaign level (the first one unless named) as ClearLevel loads it.
+        internal static GameBase LoadLevel(PlayerClass pc, string id = null)
         {
             GameBase game = MakeGame(pc);
             new EventSystem("LevelLoaded");
-            new PhysicsSystem(null);
+            game.physics = new PhysicsSystem(null);
             new EnemyHiveMind(new Camera(1280, 720, 64f, null));
+            EnemyHiveMind.Random = new System.Random(7);
             game.resources.AddCustomResourceLoader(new SpeechStyleLoader(game.resources));
             game.resources.LoadBaseResources();
             game.lvlList = new LevelList(game.resources.Context, "levels.xml");
-            game.lvlList.SetLevel(game.lvlList.StartLevel, 0, null, null);
+            game.lvlList.SetLevel(id ?? game.lvlList.StartLevel, 0, null, null);
             game.world = new WorldNodeLeaf(null, new Point(0, 0));
             game.mapObs = game.lvlList.LoadLevel(game.world, new WorldDrawer(new RenderSettings(), null));
             game.spawnPos = game.lvlList.StartPoint.Item1;
@@ -52,14 +54,59 @@ namespace Tests
             // As Update does first: the level spreads over several leaves under one root.
             while (game.world.Parent != null)
                 game.world = game.world.Parent;
+            new Pathfinder(game.world);
+            Activator.CreateInstance(typeof(GameBase).Assembly.GetType("ARPGGame.ParticleSystem"), game.world);
             // CheckFinishedLoading wakes the whole world and runs it once before the players spawn.
-            game.world.Ping(new RectangleF(float.MinValue / 2, float.MinValue / 2, float.MaxValue, float.MaxValue), 0);
-            game.world.Update(0);
-            game.world.UpdateFinalize();
+            WakeAndRunOnce(game);
             return game;
         }
 
-        static IEnumerable<WorldObject> Objects(WorldNode world)
+        static void WakeAndRunOnce(GameBase game)
+        {
+            game.world.Ping(new RectangleF(float.MinValue / 2, float.MinValue / 2, float.MaxValue, float.MaxValue), 0);
+            game.world.Update(0);
+            game.world.UpdateFinalize();
+        }
+
+        // A level as a test plays it: the player at its start, taking no input, with the console and the language loaded.
+        internal static GameBase PlayLevel(string id, PlayerClass pc)
+        {
+            GameBase game = LoadLevel(pc, id);
+            game.FreezeControls = true;
+            // Player damage asks the console whether god mode is on.
+            Type console = typeof(GameBase).Assembly.GetType("ARPGGame.InGameConsole");
+            console.GetField("Instance").SetValue(null, Activator.CreateInstance(console, true));
+            console.GetMethod("Initialize").Invoke(console.GetField("Instance").GetValue(null), new object[] { null, game.resources });
+            typeof(GameBase).Assembly.GetType("ARPGGame.LanguageManager").GetMethod("LoadLanguage").Invoke(null, new object[] {
+                SValue.FromXMLString(game.resources.Context.LoadXML("language/english.xml", new ErrorLogger()).ToString()).GetObject() });
+            PlayerInfo plr = game.Players[0];
+            plr.LoadingLevel = false;
+            plr.Rejuvenate();
+            game.SpawnPlayer(plr, game.spawnPos);
+            WakeAndRunOnce(game);
+            return game;
+        }
+
+        // The steps of GameBase.Update and Draw that move the world on, in 20 ms frames, until the time is up or the
+        // condition holds.
+        internal static void Run(GameBase game, int ms, Action eachFrame = null, Func<bool> until = null)
+        {
+            for (; ms > 0 && (until == null || !until()); ms -= 20)
+            {
+                EventSystem.Instance.Update(20);
+                game.world.Ping(new RectangleF(float.MinValue / 2, float.MinValue / 2, float.MaxValue, float.MaxValue), DateTime.Now.Ticks);
+                Pathfinder.Instance.GridStep(20);
+                game.physics.BeginStep(20);
+                game.physics.FinishStep();
+                game.world.Update(20);
+                game.world.UpdateFinalize();
+                Pathfinder.Instance.BeginPathfindStep();
+                Pathfinder.Instance.FinishPathfindStep();
+                eachFrame?.Invoke();
+            }
+        }
+
+        internal static List<WorldObject> Objects(WorldNode world)
         {
             var all = new List<WorldObject>();
             world.ExecuteOnAllChildLeafs(leaf => all.AddRange(leaf.AllItems()));
@@ -69,7 +116,7 @@ namespace Tests
         [Fact]
         public void TheFirstCampaignLevelLoadsWithItsStartItemsAndEnemiesWhoseBodiesAreOn()
         {
-            GameBase game = PlayFirstLevel(PlayerClass.KNIGHT);
+            GameBase game = LoadLevel(PlayerClass.KNIGHT);
 
             var enemies = Objects(game.world).OfType<WorldActor>().Where(a => a.Behavior is BaseEnemyBehavior).ToList();
             Assert.Equal("level_1", game.lvlList.LevelID);
@@ -82,7 +129,7 @@ namespace Tests
         [Fact]
         public void APlayerWhoDiesAfterACheckpointRespawnsThere()
         {
-            GameBase game = PlayFirstLevel(PlayerClass.WARLOCK);
+            GameBase game = LoadLevel(PlayerClass.WARLOCK);
             PlayerInfo plr = game.Players[0];
             plr.Lives = 3;
             plr.LoadingLevel = false;
@@ -115,7 +162,7 @@ namespace Tests
         [Fact]
         public void APlayersHitsOnEnemiesCountAsDamageDone()
         {
-            GameBase game = PlayFirstLevel(PlayerClass.WARLOCK);
+            GameBase game = LoadLevel(PlayerClass.WARLOCK);
             PlayerInfo plr = game.Players[0];
             plr.LoadingLevel = false;
             game.SpawnPlayer(plr, game.GetSpawnPos(plr));

@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.IO;
 using ARPGGame;
 using ARPGGame.Behaviors;
 using ARPGGame.Menus;
 using ARPGGame.WorldItemBehaviors;
 using DortaZa;
-using DortaZa.Drawing;
 using DortaZa.WorldObjects;
 using DortaZa.WorldObjects.WorldObjectProducers;
 using OpenTK;
@@ -19,18 +17,8 @@ namespace Tests
     {
         static PlayerInfo MakePlayer(PlayerClass pc, bool local)
         {
-            var game = new GameBase(1280, 720);
-            game.GameModifiers = new GameModifiers();
-            game.menus = new MenuList(game);
-            var factory = new BehaviorFactory();
-            game.resources = new ResourceBank(factory, new ResourceContext(new DirectoryInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "assets")).FullName));
-            factory.ResourceBank = game.resources;
-            game.resources.AddCustomResourceLoader(new GibStyleLoader(game.resources));
-            var player = new PlayerInfo("Ann", new SharedPlayerInfo(), pc, 0, new PlayerTweakData(null), 0, 0, local);
-            game.Players = new GamePlayers(new List<PlayerInfo> { player });
-            player.Initialize();
             new EventSystem("LevelLoaded");
-            return player;
+            return PlayTests.MakeGame(pc, local).Players[0];
         }
 
         [Theory]
