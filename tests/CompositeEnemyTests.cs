@@ -173,10 +173,13 @@ namespace Tests
 
             Run(game, 2000);
             Assert.Contains(bomb, Objects(game.world));
+            int health = plr.Health;
             plr.Actor.Position = bomb.Position + new Vector2(0f, 1f);
             Run(game, 1000);
             Assert.DoesNotContain(bomb, Objects(game.world));
             Assert.True(Suffers(game, "buffs/burn.xml"));
+            // A blast one unit away does most of the bomb's damage.
+            Assert.InRange(health - plr.Health, 30, 50);
         }
 
         [Fact]

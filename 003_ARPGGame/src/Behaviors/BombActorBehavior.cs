@@ -124,10 +124,10 @@ namespace ARPGGame.Behaviors {
                     ray = PhysicsSystem.RayCastTo(pos.X, pos.Y, obj.Position.X, obj.Position.Y).HitBody == obj.PhysicsBody;
                 }
                 if (ray) {
-                    // Damage scales with squared distance over squared radius, so it rises toward
-                    // the edge. With dmg 100 and radius 4, a target at distance 2 takes 100 * 4/16
-                    // = 25 before DamageMul.
-                    int val = (int)(dmg * (distLSq / r2) * DamageMul);
+                    // Damage falls off with squared distance over squared radius, so it drops toward
+                    // the edge. With dmg 100 and radius 4, a target at distance 2 takes
+                    // 100 * (1 - 4/16) = 75 before DamageMul.
+                    int val = (int)(dmg * (1 - distLSq / r2) * DamageMul);
                     if (buff==null) {
                         obj.Hit(actor, val);
                     } else {
