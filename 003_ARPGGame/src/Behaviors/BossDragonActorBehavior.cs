@@ -75,7 +75,7 @@ namespace ARPGGame.Behaviors
         private int stompDmg;
         private Sprite stompEffect;
         private Sound stompSnd;
-        private List<Strike> strikes;
+        private List<Strike> strikes = new List<Strike>();
         #endregion
         public override int Layer { get { return 24; } }
         public override Sprite Sprite
@@ -94,8 +94,8 @@ namespace ARPGGame.Behaviors
 
         /// <summary>
         /// Each ability is only configured when its object is present in the data, but DoUpdate
-        /// reads all of them and walks strikes unconditionally, so a dragon with no stomp block has
-        /// a null strikes list.
+        /// reads all of them and walks strikes unconditionally, so the strikes list exists even for
+        /// a dragon with no stomp block.
         /// </summary>
         public BossDragonActorBehavior(BehaviorData obj, ResourceBank resBank)
             : base(obj, resBank)
@@ -416,7 +416,7 @@ namespace ARPGGame.Behaviors
                         Network.SendToAll("BossDragonAbility", actor.NodeId, 0);
                         NetStartSpray();
                     }
-                    else if (fireballCountdown <= 0)
+                    else if (fireballProj != null && fireballCountdown <= 0)
                     {
                         fireballCountdown = fireballTimer;
                         Network.SendToAll("BossDragonAbility", actor.NodeId, 1);
