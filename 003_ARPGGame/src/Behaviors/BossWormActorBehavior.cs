@@ -181,7 +181,7 @@ namespace ARPGGame.Behaviors
 							{
 								foreach (WorldObject obj in leaf.AllItems())
 								{
-									if (obj is PathNode && ((PathNode)obj).Enabled)
+									if (target != null && obj is PathNode && ((PathNode)obj).Enabled)
 									{
 										float distSq = (target.Position - obj.Position).LengthSquared;
 										// Only path nodes more than sqrt(5), about 2.24 units,
