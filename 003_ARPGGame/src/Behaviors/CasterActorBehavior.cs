@@ -163,8 +163,8 @@ namespace ARPGGame.Behaviors
 
             if (seekingProjectiles != null)
             {
-                // Steering runs every 50 ms rather than every frame, but each projectile's TTL is
-                // reduced by the current frame's ms only when a step runs.
+                // Steering runs every 50 ms rather than every frame, and each projectile's TTL is
+                // reduced by the 50 ms step interval when a step runs.
                 seekerProjTimer -= ms;
                 if (seekerProjTimer <= 0)
                 {
@@ -173,7 +173,7 @@ namespace ARPGGame.Behaviors
                     for (int i = seekingProjectiles.Count - 1; i >= 0; i--)
                     {
                         LichSeekerAttack attack = seekingProjectiles[i];
-                        attack.TTL -= ms;
+                        attack.TTL -= 50;
                         if (attack.TTL <= 0 || attack.Projectile.Finished != null)
                         {
                             // Marks the projectile finished so it stops once its seeking ends.
