@@ -45,8 +45,7 @@ namespace ARPGGame.Behaviors.Enemies.Composite
                 {
                     this.cooldown = -1;
                 }
-                // Cooldown is parsed and counted down, but nothing in these passive skills checks
-                // it.
+                // Cooldown is parsed and counted down; SkillAvailable waits for it to run out.
                 timer = cooldown;
 
                 et = data.Get("sound");
@@ -179,6 +178,7 @@ namespace ARPGGame.Behaviors.Enemies.Composite
                 {
                     this.usages--;
                 }
+                timer = cooldown;
             }
 
             /// <summary>
@@ -223,6 +223,10 @@ namespace ARPGGame.Behaviors.Enemies.Composite
             protected virtual bool SkillAvailable()
             {
                 if (usages == 0)
+                {
+                    return false;
+                }
+                if (timer > 0)
                 {
                     return false;
                 }
