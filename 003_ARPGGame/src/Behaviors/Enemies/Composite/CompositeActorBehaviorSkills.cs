@@ -1456,7 +1456,7 @@ namespace ARPGGame.Behaviors.Enemies.Composite
                 // Centers the arc on the side away from the target and offsets by half a step.
                 // With arc 120 degrees and num 3, spawn angles are -40, 0 and +40 degrees from the
                 // direction away from the target.
-                float baseAng = (float)Math.Atan2(-dirY, -dirX) - arc / 2f + (float)Math.PI + arc / num / 2f;
+                float baseAng = (float)Math.Atan2(-dirY, -dirX) - arc / 2f + arc / num / 2f;
                 for (int i = 0; i < num; i++)
                 {
                     var ang = arc / num * i + baseAng;
