@@ -114,7 +114,7 @@ namespace ARPGGame.Behaviors.Players.Knight
                 if (whirlSndI != null) whirlSndI.Position = actor.Position;
                 whirlTimer -= ms;
                 // Only stop the looping sound once the timer has expired; a new NetWhirlwind
-                // before then replaces the handle without stopping the old one.
+                // before then stops the old one and replaces the handle.
                 if (whirlTimer <= 0 && whirlSndI != null) { whirlSndI.Stop(); whirlSndI = null; }
             }
 
@@ -195,6 +195,7 @@ namespace ARPGGame.Behaviors.Players.Knight
         public void NetWhirlwind()
         {
             whirlTimer = whirlDur;
+            if (whirlSndI != null) whirlSndI.Stop();
             whirlSndI = whirlSnd.Play3D(actor.Position, true);
         }
     }
