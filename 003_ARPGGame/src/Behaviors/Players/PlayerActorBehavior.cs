@@ -564,7 +564,7 @@ namespace ARPGGame.Behaviors.Players
                 manaRegenCounter -= ms;
                 // A loop rather than a single step, so a long frame still grants one mana per
                 // manaRegen ms elapsed. manaRegen must be positive or this loop never ends. Mana
-                // added here is not clamped to MaxMana.
+                // added here is clamped to MaxMana by the Mana setter.
                 while (manaRegenCounter <= 0)
                 {
                     manaRegenCounter += manaRegen;
