@@ -25,8 +25,8 @@ namespace DortaZa.WorldObjects.ScriptNodes
 
         private bool ValidParam(WorldObject obj)
         {
-            // Any actor is accepted, but OnExecute casts its behavior to BaseEnemyBehavior, so
-            // targets need enemy behaviors.
+            // Any actor is accepted; OnExecute skips actors whose behavior is not a
+            // BaseEnemyBehavior.
             return obj is WorldActor;
         }
 
@@ -44,18 +44,27 @@ namespace DortaZa.WorldObjects.ScriptNodes
             {
                 case "Enable":
                     foreach (WorldObject obj in ((WorldObjectScriptNodeParameter)Parameters[1]).Enumerate())
-                        ((BaseEnemyBehavior)((WorldActor)obj).Behavior).Immortal = true;
+                    {
+                        BaseEnemyBehavior behavior = ((WorldActor)obj).Behavior as BaseEnemyBehavior;
+                        if (behavior != null)
+                            behavior.Immortal = true;
+                    }
                     break;
                 case "Disable":
                     foreach (WorldObject obj in ((WorldObjectScriptNodeParameter)Parameters[1]).Enumerate())
-                        ((BaseEnemyBehavior)((WorldActor)obj).Behavior).Immortal = false;
+                    {
+                        BaseEnemyBehavior behavior = ((WorldActor)obj).Behavior as BaseEnemyBehavior;
+                        if (behavior != null)
+                            behavior.Immortal = false;
+                    }
                     break;
                 // Toggle flips each actor on its own, so mixed states stay mixed.
                 case "Toggle":
                     foreach (WorldObject obj in ((WorldObjectScriptNodeParameter)Parameters[1]).Enumerate())
                     {
-                        BaseEnemyBehavior behavior = (BaseEnemyBehavior)((WorldActor)obj).Behavior;
-                        behavior.Immortal = !behavior.Immortal;
+                        BaseEnemyBehavior behavior = ((WorldActor)obj).Behavior as BaseEnemyBehavior;
+                        if (behavior != null)
+                            behavior.Immortal = !behavior.Immortal;
                     }
                     break;
             }
