@@ -497,7 +497,8 @@ namespace ARPGGame.Menus
 			if (!midGame)
 			{
 				ModificationInfo modInfo = game.modList.GetModification(modification);
-				Network.SendToPeer(peerId, "SetCampaign", modInfo.ID, Path.GetFileName(modInfo.Path));
+				if (modInfo != null)
+					Network.SendToPeer(peerId, "SetCampaign", modInfo.ID, Path.GetFileName(modInfo.Path));
 				Network.SendToPeer(peerId, "SetDifficulty", (int)diff);
 				Network.SendToPeer(peerId, "SetGameName", gameName);
 			}
