@@ -47,9 +47,11 @@ namespace ARPGGame
             // The first particle appears only after one full spawnRate interval has passed.
             spawnCounter = spawnRate;
 
-            direction.Normalize();
-            direction.X *= speed;
-            direction.Y *= speed;
+            this.direction.Normalize();
+            this.direction.X *= speed;
+            this.direction.Y *= speed;
+            if (float.IsNaN(this.direction.X) || float.IsNaN(this.direction.Y))
+                this.direction.X = this.direction.Y = 0;
 
             size = new RectangleF(0, 0, 1, 1);
             // Bounds start as a 1×1 box and are widened so the light is included.
