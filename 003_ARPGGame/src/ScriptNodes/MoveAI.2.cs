@@ -188,7 +188,7 @@ namespace ARPGGame.ScriptNodes
             if (breakRange > 0 && orig.Target != null)
             {
                 Vector2 toTarget = orig.Target.Position - actor.Position;
-                if (toTarget.Length < breakRange * breakRange)
+                if (toTarget.LengthSquared < breakRange * breakRange)
                 {
                     BreakMoveAI();
                     broken = true;
