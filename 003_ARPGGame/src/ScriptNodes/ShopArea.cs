@@ -54,6 +54,13 @@ namespace ARPGGame.ScriptNodes
                 if (player != null && player.Shop == this)
                     player.Shop = null;
             }
+            else
+            {
+                // Players already inside when the node becomes enabled get no OnEnter.
+                PlayerActorBehavior player = actor.Behavior as PlayerActorBehavior;
+                if (player != null && player.Shop == null)
+                    player.Shop = this;
+            }
         }
 
         public void OnLeave(WorldActor actor)
