@@ -241,7 +241,7 @@ namespace ARPGGame
             // Prepare stuff.
             spawnCounter -= ms;
             time -= ms;
-            if (rotSpeed > 0) Rotation += rotSpeed * ms / 100f;
+            if (rotSpeed != 0) Rotation += rotSpeed * ms / 100f;
             // Alpha falls linearly over the last third of life, e.g. time 100 with fadeFrom 200
             // gives alpha 127.
             if (time < fadeFrom) color.A = (byte)((float)time / (float)fadeFrom * 255);
