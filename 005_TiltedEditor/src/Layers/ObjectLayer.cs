@@ -40,6 +40,7 @@ namespace TiltedEditor.Layers
 		protected Drawer drawer;
 
 		protected bool moving;
+		bool spawning;
 
 		public abstract override IEnumerable GetSelectableObjects();
 		protected abstract string ActionObjectName { get; }
@@ -233,6 +234,7 @@ namespace TiltedEditor.Layers
 			if (mouseState.RightPress)
 			{
 				var item = SpawnItem();
+				spawning = item != null;
 				if (item != null)
 				{
 					ClearSelectedItems();
@@ -243,13 +245,16 @@ namespace TiltedEditor.Layers
 			}
 			// While the right button is held, the newly spawned item follows the snapped mouse
 			// position.
-			if (mouseState.RightDown && selectedItems.Count == 1)
+			if (mouseState.RightDown && spawning && selectedItems.Count == 1)
 			{
 				var pos = TiltedEditorViewControl.SnapToGrid(mouseState.WorldPos);
 				selectedItems[0].Position = pos;
 			}
-			if (mouseState.RightRelease)
+			if (mouseState.RightRelease && spawning)
+			{
 				TiltedEditorForm.Instance.AddHistory("Spawned " + ActionObjectName);
+				spawning = false;
+			}
 
 			if (mouseState.LeftPress)
 			{
