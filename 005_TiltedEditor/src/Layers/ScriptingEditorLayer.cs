@@ -60,6 +60,8 @@ namespace TiltedEditor.Layers
             // handler then writes that same value back onto the connection, which changes nothing.
             TiltedEditorForm.Instance.nodeConnectionList.SelectedValueChanged += (param0, param1) =>
             {
+                if (TiltedEditorForm.Instance.nodeConnectionList.SelectedIndex == -1)
+                    return;
                 var conn =
                     (ScriptNodeConnection)TiltedEditorForm.Instance.nodeConnectionList
                         .Items[TiltedEditorForm.Instance.nodeConnectionList.SelectedIndex];
