@@ -1217,8 +1217,8 @@ namespace TiltedEditor
 		
 		private void uploadMapToSteamWorkshopToolStripMenuItem_Click(object sender, EventArgs e) {
 			if(SteamManager.Steam.SteamInstance != null) {
-				var workshop = new WorkshopUpload();
-				workshop.ShowDialog();
+				using (var workshop = new WorkshopUpload())
+					workshop.ShowDialog();
 			} else {
 				MessageBox.Show("Must be connected to Steam!", "Error");
 			}

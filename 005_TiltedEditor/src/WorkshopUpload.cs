@@ -14,6 +14,7 @@ namespace TiltedEditor {
 		private ModificationInfo mapInfo1;
 		private ModificationInfo mapInfo2;
 		private MemoryStream mapIcon;
+		private MemoryStream mapIcon2;
 		private bool loading;
 		private List<PublishedFileId> publishedFileIds;
 		private int publishedFileIdsIndex;
@@ -129,8 +130,8 @@ namespace TiltedEditor {
 			diag.Filter = "Hammerwatch Map (*.hwm)|*.hwm";
 			diag.FilterIndex = 1;
 			if (diag.ShowDialog() == DialogResult.OK) {
-				// Both tabs share this stream, so the most recent pick on either tab supplies the
-				// icon that gets uploaded.
+				// Each tab keeps its own stream, so only this tab's pick supplies the icon that
+				// gets uploaded.
 				this.mapIcon = new MemoryStream();
 
 				var mod = ModificationList.LoadModFile(diag.FileName, null, this.mapIcon);
@@ -150,9 +151,9 @@ namespace TiltedEditor {
 			diag.Filter = "Hammerwatch Map (*.hwm)|*.hwm";
 			diag.FilterIndex = 1;
 			if (diag.ShowDialog() == DialogResult.OK) {
-				this.mapIcon = new MemoryStream();
+				this.mapIcon2 = new MemoryStream();
 
-				var mod = ModificationList.LoadModFile(diag.FileName, null, this.mapIcon);
+				var mod = ModificationList.LoadModFile(diag.FileName, null, this.mapIcon2);
 				this.PickMapToUpdate(mod);
 
 				if (mod == null)
@@ -267,10 +268,10 @@ namespace TiltedEditor {
 			}
 
 			if (this.mapInfo2.Icon != null) {
-				this.mapIcon.Seek(0, SeekOrigin.Begin);
+				this.mapIcon2.Seek(0, SeekOrigin.Begin);
 
-				byte[] data = new byte[this.mapIcon.Length];
-				this.mapIcon.Read(data, 0, data.Length);
+				byte[] data = new byte[this.mapIcon2.Length];
+				this.mapIcon2.Read(data, 0, data.Length);
 
 				unsafe {
 					fixed (byte* ptr = data) {
@@ -348,6 +349,13 @@ namespace TiltedEditor {
 		private Label mapName2;
 
 		protected override void Dispose(bool disposing) {
+			if (disposing) {
+				Steam sw = DortaZa.SteamManager.Steam.SteamInstance;
+				sw.Cloud.CloudPublishFileResult -= this.Cloud_CloudPublishFileResult;
+				sw.Cloud.CloudUpdatePublishedFileResult -= this.Cloud_CloudUpdatePublishedFileResult;
+				sw.Cloud.CloudEnumerateUserSharedWorkshopFilesResult -= this.Cloud_CloudEnumerateUserSharedWorkshopFilesResult;
+				sw.Cloud.CloudGetPublishedFileDetailsResult -= this.Cloud_CloudGetPublishedFileDetailsResult;
+			}
 			if (disposing && (components != null)) {
 				components.Dispose();
 			}
