@@ -21,7 +21,7 @@ namespace DortaZa.Audio
             var currMusic = SoundEngine.currMusic;
 
             // Asking for the playlist already playing keeps it running instead of restarting it.
-            if (currMusic != null && currMusic.sndSrc == sndSrcs)
+            if (currMusic != null && currMusic.sndSrc == sndSrcs && currMusic.Playing)
                 return currMusic;
 
             if (currMusic != null)
