@@ -89,10 +89,18 @@ namespace DortaZa.Audio
 				int byte_rate = reader.ReadInt32();
 				int block_align = reader.ReadInt16();
 				int bits_per_sample = reader.ReadInt16();
+				if (format_chunk_size > 16)
+					reader.ReadBytes(format_chunk_size - 16 + (format_chunk_size & 1));
 
 				string data_signature = new string(reader.ReadChars(4));
 
 				int data_chunk_size = reader.ReadInt32();
+				while (data_signature != "data")
+				{
+					reader.ReadBytes(data_chunk_size + (data_chunk_size & 1));
+					data_signature = new string(reader.ReadChars(4));
+					data_chunk_size = reader.ReadInt32();
+				}
 
 				// Reads until the end of the stream; ReadBytes stops at the end, so fewer bytes
 				// than the length may come back.
