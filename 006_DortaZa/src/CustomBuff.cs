@@ -53,7 +53,7 @@ namespace DortaZa {
 				if (dmgCounter <= 0) {
 					// Adding the period instead of resetting keeps overshoot: with DamageFreq 500,
 					// a 600 ms step leaves -100, so the next tick comes after 400 ms.
-					dmgCounter += producer.DamageFreq;
+					dmgCounter = Math.Max(dmgCounter + producer.DamageFreq, 1);
 					// Positive Damage hits through the owner and may kill only if CanKill; zero or
 					// negative Damage heals by its negation.
 					if (producer.Damage > 0) {
@@ -67,7 +67,7 @@ namespace DortaZa {
 			if (manaCounter > 0) {
 				manaCounter -= ms;
 				if (manaCounter <= 0) {
-					manaCounter += producer.ManaFreq;
+					manaCounter = Math.Max(manaCounter + producer.ManaFreq, 1);
 					// Positive ManaDamage drains mana, negative restores it.
 					worldActor.Behavior.ManaChange(-producer.ManaDamage);
 				}
