@@ -595,8 +595,8 @@ namespace DortaZa.Drawing
             // With int.MaxValue as the first argument, the text is laid out without that limit.
             var toDraw = font.MakeText(int.MaxValue, text);
 
-            // Glyphs are grouped by texture. ConfigurePipe runs once per group and flushes only
-            // when the texture changes.
+            // Glyphs are grouped by texture. ConfigurePipe runs for each glyph and flushes when
+            // the texture changes or the batch is nearly full.
             foreach (var pair in toDraw.Data)
             {
                 var tex = pair.Item1;
@@ -604,6 +604,7 @@ namespace DortaZa.Drawing
 
                 foreach (var q in pair.Item2)
                 {
+                    ConfigurePipe(PrimitiveType.PositionTexCoordColorQuads, tex);
 
                     var r = new RectangleF(pos.X + q.Position.X, pos.Y + q.Position.Y, q.Position.Width, q.Position.Height);
                     #region Render texture,coords,colors
@@ -654,6 +655,8 @@ namespace DortaZa.Drawing
 
                 foreach (var q in pair.Item2)
                 {
+                    ConfigurePipe(PrimitiveType.PositionTexCoordColorQuads, tex);
+
                     var r = new RectangleF(
                         pos.X + q.Position.X * scale,
                         pos.Y + q.Position.Y * scale,
