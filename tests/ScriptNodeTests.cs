@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using DortaZa;
@@ -76,6 +77,25 @@ namespace Tests
             timer.Update(1001, null);
             events.Update(0);
             Assert.True(SetGlobalFlag.GlobalFlags["opened"]);
+        }
+
+        [Fact]
+        public void ACallbackMayAddOrRemoveCallbacksOfItsOwnEventWhileItFires()
+        {
+            var events = new EventSystem("wave");
+            var calls = new List<string>();
+            int once = 0;
+            once = events.Subscibe("wave", () =>
+            {
+                calls.Add("once");
+                events.Unsubscribe("wave", once);
+                events.Subscibe("wave", () => calls.Add("added"));
+            });
+            events.Subscibe("wave", () => calls.Add("always"));
+
+            events.FireEvent("wave");
+            events.FireEvent("wave");
+            Assert.Equal(new[] { "once", "always", "always", "added" }, calls);
         }
 
         [Fact]

@@ -111,7 +111,7 @@ namespace DortaZa
         {
             if (!callbacks.TryGetValue(eventId, out var lst)) { return; }
             // Callbacks run in subscription order.
-            foreach (var item in lst)
+            foreach (var item in lst.ToArray())
             {
                 item.Item2();
             }
