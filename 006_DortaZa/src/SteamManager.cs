@@ -228,6 +228,8 @@ namespace DortaZa
 					publishedFileIdsIndex = 0;
 					steamInstance.Cloud.GetPublishedFileDetails(publishedFileIds[0], uint.MaxValue);
 				}
+				else
+					publishedFileIds = null;
 			}
 		}
 
