@@ -104,5 +104,27 @@ namespace Tests
             // The attached effect ends once the object it follows is destroyed.
             Assert.True(effect.Update(16, world));
         }
+
+        [Fact]
+        public void AnObjectThatEndsOnArrivalIsDestroyedOnceAndLeavesTheWorld()
+        {
+            var doodad = Doodad();
+            var effect = new ObjectAttachedEffect(doodad, Vector2.Zero, "fx", NewSprite(), true, 21);
+            var world = new WorldNodeLeaf(null, new Point(0, 0));
+            world.Place(0f, 0f, doodad, true);
+            world.UpdateFinalize();
+            world.Remove(doodad);
+            world.UpdateFinalize();
+
+            int destroyed = 0;
+            effect.AddEventCallback(WorldObjectEvent.Destroyed, obj => destroyed++);
+            world.Place(0f, 0f, effect, true);
+            world.UpdateFinalize();
+            world.Update(16);
+            world.UpdateFinalize();
+
+            Assert.Equal(1, destroyed);
+            Assert.DoesNotContain(effect, world.AllItems());
+        }
     }
 }

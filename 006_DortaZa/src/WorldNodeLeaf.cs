@@ -203,12 +203,12 @@ namespace DortaZa
 				var node = itemsToAdd[i];
 				items.Add(node);
 				// Newly added items get a zero-time update; any that report destruction are
-				// removed next finalize.
+				// taken out of the live list at once.
 				if (node.Update(0, this))
 				{
 					node.Destroyed(this);
 					node.Dispose();
-					itemsToRemove.Add(node);
+					items.Remove(node);
 				}
 
 			}
