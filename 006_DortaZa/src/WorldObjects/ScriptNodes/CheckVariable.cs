@@ -30,7 +30,7 @@ namespace DortaZa.WorldObjects.ScriptNodes
 
 		private bool ValidVariable(WorldObject obj)
 		{
-			return obj is BaseScriptNode;
+			return obj is Variable;
 		}
 
 		public override bool SyncExecution { get { return false; } }
