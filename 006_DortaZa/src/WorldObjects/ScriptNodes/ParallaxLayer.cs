@@ -64,7 +64,7 @@ namespace DortaZa.WorldObjects.ScriptNodes
             l.Time = obj.Get("time").GetInteger();
             l.fadeTime = obj.Get("fade-time").GetInteger();
             l.maxFadeTime = obj.Get("max-fade-time").GetInteger();
-            // With no fade in progress Alpha stays at its default of 0, so it is set to 1 here.
+            // With no fade in progress the layer is fully shown, so Alpha is set to 1 here.
             if (l.fadeTime == 0)
                 l.Alpha = 1.0f;
             return l;
@@ -82,6 +82,8 @@ namespace DortaZa.WorldObjects.ScriptNodes
 
             this.maxFadeTime = fadeIn;
             this.fadeTime = maxFadeTime;
+            if (fadeTime == 0)
+                this.Alpha = 1.0f;
         }
 
         /// <summary> Updates the parallax layer by a number of milliseconds. </summary>
