@@ -119,9 +119,9 @@ namespace DortaZa.WorldObjects.ScriptNodes
 
         public Vector2? Dequeue()
         {
-            // A cursor of -1 means a non-looping path is finished. An empty node list would fail
-            // at the index below.
-            if (currNode == -1) { return null; }
+            // A cursor of -1 means a non-looping path is finished. An empty node list has
+            // nothing to return.
+            if (currNode == -1 || pathNodes.Count == 0) { return null; }
 
             var node = pathNodes[currNode++];
             if (currNode >= pathNodes.Count)
