@@ -39,7 +39,7 @@ namespace DortaZa.WorldObjects.ScriptNodes
 
 		public override void OnExecute()
 		{
-			// Throws if the chosen music name was not found at Initialize.
+			if (snd == null) return;
 			snd.Play((bool)Parameters[1].Value);
 		}
 
