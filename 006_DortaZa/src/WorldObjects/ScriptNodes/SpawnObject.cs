@@ -69,6 +69,7 @@ namespace DortaZa.WorldObjects.ScriptNodes {
 					// Passing -1 lets the prefab producer pick the node id; the returned id is
 					// what gets sent to clients.
 					int nodeId = prefProd.ProduceInGame(Position, res, worldNode, col, -1);
+					lastSpawned = worldNode.FindObject(nodeId);
 					if(Network.IsServer) {
 						Network.SendToAll("ExecuteSpawnObjectScriptNode", new object[] { NodeId, nodeId });
 					}
@@ -93,6 +94,7 @@ namespace DortaZa.WorldObjects.ScriptNodes {
 				lastSpawned = obj;
 			} else {
 				prefProd.ProduceInGame(Position, res, worldNode, col, objectId);
+				lastSpawned = worldNode.FindObject(objectId);
 			}
 		}
 
