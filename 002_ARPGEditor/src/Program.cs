@@ -150,7 +150,7 @@ namespace ARPGEditor
             };
 
             ResourceContext.Log("Initializing Steam");
-            SteamManager.Initialize(delegate(string param0)
+            SteamManager.Initialize(delegate(string connect)
             {
 
             });

@@ -221,7 +221,7 @@ namespace ARPGGame
         /// </summary>
         public static void CloseServerListing()
         {
-            AsyncCallback onDone = delegate(IAsyncResult param0)
+            AsyncCallback onDone = delegate(IAsyncResult result)
             {
             };
             Action action = delegate()

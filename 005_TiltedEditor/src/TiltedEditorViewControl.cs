@@ -169,7 +169,7 @@ namespace TiltedEditor
             // Idle redraws are throttled to one per 8 ms or more, about 125 fps at most. The frame
             // is painted at once: under Mono a paint queued from Idle keeps the other controls from
             // being laid out and painted.
-            Application.Idle += (param0, param1) =>
+            Application.Idle += (s, e) =>
                 {
                     while (fpsTimer.ElapsedMilliseconds < 8)
                         System.Threading.Thread.Sleep(1);

@@ -42,21 +42,21 @@ namespace ARPGGame.Menus
 			{
                 if (key == "options")
                 {
-                    return delegate (Widget param0)
+                    return delegate (Widget w)
                     {
                         this.game.SetMenu(MenuType.OPTIONS, new object[0]);
                     };
                 }
                 if (key == "stats")
                 {
-                    return delegate (Widget param0)
+                    return delegate (Widget w)
                     {
                         this.game.SetMenu(MenuType.STATISTICS, new object[0]);
                     };
                 }
                 if (key == "admin")
                 {
-                    return delegate (Widget param0)
+                    return delegate (Widget w)
                     {
                         // The lobby gets the current players as its single argument.
                         this.game.SetMenu(MenuType.LOBBY, new object[]
@@ -67,14 +67,14 @@ namespace ARPGGame.Menus
                 }
                 if (key == "close")
                 {
-                    return delegate (Widget param0)
+                    return delegate (Widget w)
                     {
                         this.Back(false);
                     };
                 }
                 if (key == "quit")
                 {
-                    return delegate (Widget param0)
+                    return delegate (Widget w)
                     {
                         this.game.ResetGame(true);
                     };

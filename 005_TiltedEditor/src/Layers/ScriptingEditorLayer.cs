@@ -32,7 +32,7 @@ namespace TiltedEditor.Layers
             // When the box shows Indeterminate the selection holds mixed Enabled values, and
             // Update sets it that way on purpose. Returning early means that showing mixed state
             // never forces a single value onto all the nodes.
-            TiltedEditorForm.Instance.nodeEnabled.CheckedChanged += (param0, param1) =>
+            TiltedEditorForm.Instance.nodeEnabled.CheckedChanged += (s, e) =>
             {
                 if (TiltedEditorForm.Instance.nodeEnabled.CheckState == CheckState.Indeterminate)
                     return;
@@ -58,7 +58,7 @@ namespace TiltedEditor.Layers
 
             // Selecting a connection copies its delay into the numeric box. The box's ValueChanged
             // handler then writes that same value back onto the connection, which changes nothing.
-            TiltedEditorForm.Instance.nodeConnectionList.SelectedValueChanged += (param0, param1) =>
+            TiltedEditorForm.Instance.nodeConnectionList.SelectedValueChanged += (s, e) =>
             {
                 if (TiltedEditorForm.Instance.nodeConnectionList.SelectedIndex == -1)
                     return;
@@ -68,7 +68,7 @@ namespace TiltedEditor.Layers
                 TiltedEditorForm.Instance.nodeConnectionDelay.Value = conn.Delay;
             };
 
-            TiltedEditorForm.Instance.nodeConnectionDelay.ValueChanged += (param0, param1) =>
+            TiltedEditorForm.Instance.nodeConnectionDelay.ValueChanged += (s, e) =>
             {
                 // The delay box is disabled whenever the panel has no single node that has
                 // connections. That guard also keeps the handler away from the list when
@@ -82,7 +82,7 @@ namespace TiltedEditor.Layers
                 conn.Delay = (int)TiltedEditorForm.Instance.nodeConnectionDelay.Value;
             };
 
-            TiltedEditorForm.Instance.nodeTriggerTimes.ValueChanged += (param0, param1) =>
+            TiltedEditorForm.Instance.nodeTriggerTimes.ValueChanged += (s, e) =>
             {
                 // This writes the count to every selected node without checking their type. Update
                 // enables the box only when all the selected nodes share one producer.
@@ -463,7 +463,7 @@ namespace TiltedEditor.Layers
                             // Ctrl is read now, when the menu opens, because by the time Click
                             // fires the key state may have changed.
                             var ctrl = TiltedEditorForm.Instance.KeyFilter.IsCtrlPressed();
-                            item.Click += (param0, param1) =>
+                            item.Click += (s, e) =>
                             {
                                 foreach (var set in settingWorldObjectParam)
                                 {
@@ -692,7 +692,7 @@ namespace TiltedEditor.Layers
                 button.Location = new Point(0, 0);
                 // Stop runs before Play so that playing again restarts the node. With Shift held,
                 // true is passed to Play.
-                button.Click += (param0, param1) =>
+                button.Click += (s, e) =>
                 {
                     ((IPlayableScriptNode)selNode).Stop(world);
                     ((IPlayableScriptNode)selNode).Play(world, Control.ModifierKeys == Keys.Shift);
@@ -702,7 +702,7 @@ namespace TiltedEditor.Layers
                 button2.Text = "Stop";
                 button2.Width = 75;               
                 button2.Location = new Point(80, 0);
-                button2.Click += (param0, param1) =>
+                button2.Click += (s, e) =>
                 {
                     ((IPlayableScriptNode)selNode).Stop(world);
                 };
@@ -747,14 +747,14 @@ namespace TiltedEditor.Layers
                         {
                             dropDown.DropDownStyle = ComboBoxStyle.DropDown;
                             dropDown.Text = (string)value.Value;
-                            dropDown.TextChanged += changeName ?? (changeName = (param0, param1) =>
+                            dropDown.TextChanged += changeName ?? (changeName = (s, e) =>
                             {
                                 foreach (var item in selectedItems)
                                     ((BaseScriptNode)item).Parameters[tmpPi].Value = dropDown.Text;
                                 TiltedEditorForm.Instance.AddHistory("Changed \"" + tmpP.Name + "\" to " + dropDown.Text);
                             });
                         }
-                        dropDown.SelectedIndexChanged += (param0, param1) =>
+                        dropDown.SelectedIndexChanged += (s, e) =>
                         {
                             foreach (var item in selectedItems)
                                 ((BaseScriptNode)item).Parameters[tmpPi].Value = dropDown.SelectedItem;
@@ -765,7 +765,7 @@ namespace TiltedEditor.Layers
                         showMoreBut.Text = "...";
                         showMoreBut.Width = 25;
                         showMoreBut.Location = new Point(265, boff - 1);
-                        showMoreBut.Click += (param0, param1) =>
+                        showMoreBut.Click += (s, e) =>
                         {
                             var listPicker = new ListPicker(tmpP.Name, (object[])((MultiChoiceScriptNodeParameter)tmpP).Values,
                                 tmpP.Value);
@@ -791,7 +791,7 @@ namespace TiltedEditor.Layers
                         button.Location = new Point(65, boff);
                         heightOffset = button.Height;
                         var tmpPi = paramNum;
-                        button.Click += (param0, param1) =>
+                        button.Click += (s, e) =>
                         {
                             // The click starts pick mode with this parameter from each selected
                             // node. The changes are applied later in Update.
@@ -818,7 +818,7 @@ namespace TiltedEditor.Layers
                         heightOffset = label.Height;
                         var tmp = value;
                         var tmpPi = paramNum;
-                        checkBox.CheckedChanged += (param0, param1) =>
+                        checkBox.CheckedChanged += (s, e) =>
                         {
                             foreach (var item in selectedItems)
                                 ((BaseScriptNode)item).Parameters[tmpPi].Value = checkBox.Checked;
@@ -848,7 +848,7 @@ namespace TiltedEditor.Layers
                         num.Location = new Point(65, boff);
                         heightOffset = num.Height;
                         var tmpPi = paramNum;
-                        num.ValueChanged += (param0, param1) =>
+                        num.ValueChanged += (s, e) =>
                         {
                             foreach (var item in selectedItems)
                                 ((BaseScriptNode)item).Parameters[tmpPi].Value = (float)(float)num.Value;
@@ -877,7 +877,7 @@ namespace TiltedEditor.Layers
                         num.Location = new Point(65, boff);
                         heightOffset = num.Height;
                         var tmpPi = paramNum;
-                        num.ValueChanged += (param0, param1) =>
+                        num.ValueChanged += (s, e) =>
                         {
                             foreach (var item in selectedItems)
                                 ((BaseScriptNode)item).Parameters[tmpPi].Value = (int)num.Value;
@@ -909,7 +909,7 @@ namespace TiltedEditor.Layers
                             checkbox.Location = new Point(65, boff + heightOffset);
                             heightOffset += checkbox.Height;
                             var bitIndex = j;
-                            checkbox.CheckedChanged += (param0, param1) =>
+                            checkbox.CheckedChanged += (s, e) =>
                             {
                                 foreach (var item in selectedItems)
                                     ((BitfieldScriptNodeParameter)((BaseScriptNode)item).Parameters[tmpPi]).SetBit(bitIndex, checkbox.Checked);
@@ -934,7 +934,7 @@ namespace TiltedEditor.Layers
                         heightOffset = str.Height;
                         var tmpPi = paramNum;
                         var tmp = value;
-                        str.TextChanged += (param0, param1) =>
+                        str.TextChanged += (s, e) =>
                         {
                             foreach (var item in selectedItems)
                                 ((BaseScriptNode)item).Parameters[tmpPi].Value = str.Text;
