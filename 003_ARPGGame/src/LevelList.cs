@@ -322,9 +322,9 @@ namespace ARPGGame
                 }
             });
 
-            SObject obj2 = new SObject();
-            obj2["attached-effects"] = nodesData.ToArray();
-            return obj2;
+            SObject saveData = new SObject();
+            saveData["attached-effects"] = nodesData.ToArray();
+            return saveData;
         }
 
         /// <summary>

@@ -144,8 +144,8 @@ namespace ARPGGame.GUI {
             if (firstLineBreak != -1)
             {
                 BitmapString spaces = font.MakeText(int.MaxValue, " ");
-                String text2 = font.FixText(this.Width - spaces.Width, text.Substring(firstLineBreak), int.MaxValue);
-                foreach(String s in text2.Split('\n'))
+                String wrapped = font.FixText(this.Width - spaces.Width, text.Substring(firstLineBreak), int.MaxValue);
+                foreach(String s in wrapped.Split('\n'))
                 {
                     ChatLine subLine = new ChatLine();
                     subLine.Name = spaces;
@@ -165,8 +165,8 @@ namespace ARPGGame.GUI {
         public void AddLine(String text, DortaZa.Color color)
         {
             BitmapString nameStr = font.MakeText(int.MaxValue, "");
-            String text2 = font.FixText(this.Width, text, int.MaxValue);
-            String[] lines = text2.Split('\n');
+            String wrapped = font.FixText(this.Width, text, int.MaxValue);
+            String[] lines = wrapped.Split('\n');
             foreach (String s in lines)
             {
                 BitmapString message = font.MakeText(int.MaxValue, s);

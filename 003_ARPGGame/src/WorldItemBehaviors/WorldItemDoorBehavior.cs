@@ -91,11 +91,11 @@ namespace ARPGGame.WorldItemBehaviors
                     {
                         if (obj is WorldItem)
                         {
-                            WorldItem item2 = (WorldItem)obj;
-                            WorldItemDoorBehavior door = item2.Behavior as WorldItemDoorBehavior;
+                            WorldItem doorItem = (WorldItem)obj;
+                            WorldItemDoorBehavior door = doorItem.Behavior as WorldItemDoorBehavior;
                             if (door != null && door.type == type)
                             {
-                                doorList.Add(new DoorPair(false, item2));
+                                doorList.Add(new DoorPair(false, doorItem));
                             }
                         }
                     }
