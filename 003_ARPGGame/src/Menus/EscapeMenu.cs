@@ -37,24 +37,23 @@ namespace ARPGGame.Menus
 
 		public override Action<Widget> GetFunction(string name)
 		{
-			string key;
-			if ((key = name) != null)
+			if (name != null)
 			{
-                if (key == "options")
+                if (name == "options")
                 {
                     return delegate (Widget w)
                     {
                         this.game.SetMenu(MenuType.OPTIONS, new object[0]);
                     };
                 }
-                if (key == "stats")
+                if (name == "stats")
                 {
                     return delegate (Widget w)
                     {
                         this.game.SetMenu(MenuType.STATISTICS, new object[0]);
                     };
                 }
-                if (key == "admin")
+                if (name == "admin")
                 {
                     return delegate (Widget w)
                     {
@@ -65,14 +64,14 @@ namespace ARPGGame.Menus
                         });
                     };
                 }
-                if (key == "close")
+                if (name == "close")
                 {
                     return delegate (Widget w)
                     {
                         this.Back(false);
                     };
                 }
-                if (key == "quit")
+                if (name == "quit")
                 {
                     return delegate (Widget w)
                     {

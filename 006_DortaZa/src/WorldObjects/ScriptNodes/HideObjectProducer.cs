@@ -22,7 +22,7 @@ namespace DortaZa.WorldObjects.ScriptNodes
 			// Saved data must hold "state" and "element"; the linked object goes into
 			// Parameters[1], and the cast throws if that slot holds another type.
 			WorldObjectScriptNodeParameter.Deserialize(param.GetObject().Get("element"), loader,
-				(WorldObjectScriptNodeParameter)(object)hideobject.Parameters[1]);
+				(WorldObjectScriptNodeParameter)hideobject.Parameters[1]);
 
 			return hideobject;
 		}

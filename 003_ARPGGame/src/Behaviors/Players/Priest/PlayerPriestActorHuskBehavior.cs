@@ -75,8 +75,7 @@ namespace ARPGGame.Behaviors.Players.Priest {
         // from any of them sets the drawn length.
         var sides = new[] { 0f, -0.1f, 0.1f, -0.2f, 0.2f };
         var results = new List<RaycastResult>();
-        foreach (var _a in sides) {
-          var a = (float)_a;
+        foreach (var a in sides) {
           var res = PhysicsSystem.RayCastToWithIgnore(pos.X + (cross.X * a), pos.Y + (cross.Y * a), endPos.X + (cross.X * a), endPos.Y + (cross.Y * a), PlayerPriestActorBehavior.BeamIgnoreFunc);
           if (res.Hit) {
             results.Add(res);
