@@ -6,6 +6,7 @@ using System;
 using ARPGGame.Behaviors.Players.Warlock;
 using System.Collections.Generic;
 using System.Globalization;
+using HitEffect = ARPGGame.ActorBehaviors.HitEffects.HitEffects;
 
 namespace ARPGGame.Behaviors.HitEffects
 {
@@ -47,7 +48,7 @@ namespace ARPGGame.Behaviors.HitEffects
         /// EffectId tells effect kinds apart; Refresh casts the incoming buff to its own type, so
         /// it may only be given buffs of the same kind.
         /// </summary>
-        public uint EffectId { get { return 1; } }
+        public uint EffectId { get { return (uint) HitEffect.Burn; } }
 
         public BurnHitEffect(WorldActor owner, int time, int damage, Sprite particle)
         {
@@ -200,7 +201,7 @@ namespace ARPGGame.Behaviors.HitEffects
             get { return false; }
         }
 
-        public uint EffectId { get { return 2; } }
+        public uint EffectId { get { return (uint) HitEffect.Frost; } }
 
         public FrostHitEffect(int time, float slow, Sprite particle)
         {
@@ -273,7 +274,7 @@ namespace ARPGGame.Behaviors.HitEffects
             get { return false; }
         }
 
-        public uint EffectId { get { return 6; } }
+        public uint EffectId { get { return (uint) HitEffect.LifestealPoison; } }
 
         public LifestealPoisonHitEffect(WorldActor owner, int time, int damage, int lifesteal, Sprite particle)
         {
@@ -420,7 +421,7 @@ namespace ARPGGame.Behaviors.HitEffects
             get { return false; }
         }
 
-        public uint EffectId { get { return 5; } }
+        public uint EffectId { get { return (uint) HitEffect.Poison; } }
 
         public PoisonHitEffect(WorldActor owner, int time, int damage, Sprite particle)
         {
@@ -587,7 +588,7 @@ namespace ARPGGame.Behaviors.HitEffects
             get { return false; }
         }
 
-        public uint EffectId { get { return 3; } }
+        public uint EffectId { get { return (uint) HitEffect.Snare; } }
 
         public SnareHitEffect(int time, Sprite effect)
         {

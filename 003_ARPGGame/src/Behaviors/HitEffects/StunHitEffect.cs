@@ -3,6 +3,7 @@ using ARPGGame;
 using OpenTK;
 using DortaZa;
 using DortaZa.WorldObjects;
+using HitEffect = ARPGGame.ActorBehaviors.HitEffects.HitEffects;
 
 
 namespace ARPGGame.Behaviors.HitEffects
@@ -39,7 +40,7 @@ namespace ARPGGame.Behaviors.HitEffects
         }
         public uint EffectId
         {
-            get { return 4; }
+            get { return (uint) HitEffect.Stun; }
         }
 
         public StunHitEffect(int time, Sprite effect)

@@ -4,6 +4,7 @@ using DortaZa;
 using DortaZa.Audio;
 using DortaZa.WorldObjects;
 using DortaZa.WorldObjects.WorldObjectProducers;
+using HitEffect = ARPGGame.ActorBehaviors.HitEffects.HitEffects;
 
 namespace ARPGGame.Behaviors.Players.Ranger
 {
@@ -142,7 +143,7 @@ namespace ARPGGame.Behaviors.Players.Ranger
 
         public override IBuff GetHitEffect(uint effectId)
         {
-            if (effectId == 3)
+            if (effectId == (uint) HitEffect.Snare)
                 return new HitEffects.SnareHitEffect(growthDuration, growthEffect);
             return null;
         }

@@ -5,6 +5,7 @@ using DortaZa.WorldObjects.WorldObjectProducers;
 using DortaZa.Audio;
 using ARPGGame.Behaviors.HitEffects;
 using OpenTK;
+using HitEffect = ARPGGame.ActorBehaviors.HitEffects.HitEffects;
 
 namespace ARPGGame.Behaviors.Players.Warlock
 {
@@ -103,9 +104,9 @@ namespace ARPGGame.Behaviors.Players.Warlock
         {
             // Effect ids 5 and 6 rebuild poison and lifesteal visuals on this husk with zero
             // damage and zero steal.
-            if (effectId == 5u)
+            if (effectId == (uint) HitEffect.Poison)
                 return new PoisonHitEffect(actor, poisonDur, 0, poisonParticle);
-            else if (effectId == 6u)
+            else if (effectId == (uint) HitEffect.LifestealPoison)
                 return new LifestealPoisonHitEffect(actor, stealDur, 0, 0, poisonParticle);
             return null;
         }

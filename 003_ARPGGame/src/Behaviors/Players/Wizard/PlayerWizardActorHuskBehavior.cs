@@ -6,6 +6,7 @@ using DortaZa;
 using DortaZa.Audio;
 using DortaZa.WorldObjects;
 using WorldObjectProducers = DortaZa.WorldObjects.WorldObjectProducers;
+using HitEffect = ARPGGame.ActorBehaviors.HitEffects.HitEffects;
 
 namespace ARPGGame.Behaviors.Players.Wizard
 {
@@ -183,9 +184,9 @@ namespace ARPGGame.Behaviors.Players.Wizard
         {
             // The effect ids are shared with the hit-effect lookup. Effect 1 is the fireball burn
             // and effect 2 is the frost slow, and any other id has no effect.
-            if (effectId == 1)
+            if (effectId == (uint) HitEffect.Burn)
                 return new global::ARPGGame.Behaviors.HitEffects.BurnHitEffect(actor, combustTime, 0, this.fireParticle);
-            else if (effectId == 2)
+            else if (effectId == (uint) HitEffect.Frost)
                 return new global::ARPGGame.Behaviors.HitEffects.FrostHitEffect(5000, 0.33f, this.iceParticle);
             return null;
         }
