@@ -25,7 +25,7 @@ namespace Tests
             for (int i = 1; i <= 4; i++)
             {
                 string name = "killed_boss_" + i;
-                EventSystem.Instance.Subscibe(name, () => fired.Add(name));
+                EventSystem.Instance.Subscribe(name, () => fired.Add(name));
             }
             return fired;
         }

@@ -63,7 +63,7 @@ namespace Tests
             var events = new EventSystem("Boss 75%", "Boss 50%", "Boss 25%", "Boss Died");
             var fired = new List<string>();
             foreach (var name in events.GameEvents)
-                events.Subscibe(name, () => fired.Add(name));
+                events.Subscribe(name, () => fired.Add(name));
             var boss = Spawn(100, true);
             boss.HibernateAI = true;
 

@@ -85,13 +85,13 @@ namespace Tests
             var events = new EventSystem("wave");
             var calls = new List<string>();
             int once = 0;
-            once = events.Subscibe("wave", () =>
+            once = events.Subscribe("wave", () =>
             {
                 calls.Add("once");
                 events.Unsubscribe("wave", once);
-                events.Subscibe("wave", () => calls.Add("added"));
+                events.Subscribe("wave", () => calls.Add("added"));
             });
-            events.Subscibe("wave", () => calls.Add("always"));
+            events.Subscribe("wave", () => calls.Add("always"));
 
             events.FireEvent("wave");
             events.FireEvent("wave");

@@ -23,23 +23,23 @@ namespace ARPGGame
         {
             // The two end events differ only in the survive flag, which picks the win text and
             // whether "end_survive" is awarded.
-            EventSystem.Instance.Subscibe("end_game", new Action(() => { FinishGame(false); }));
-            EventSystem.Instance.Subscibe("end_game_survive", new Action(() => { FinishGame(true); }));
+            EventSystem.Instance.Subscribe("end_game", new Action(() => { FinishGame(false); }));
+            EventSystem.Instance.Subscribe("end_game_survive", new Action(() => { FinishGame(true); }));
 
-            EventSystem.Instance.Subscibe("killed_boss_1", new Action(() => { BossKilled("1"); }));
-            EventSystem.Instance.Subscibe("killed_boss_2", new Action(() => { BossKilled("2"); }));
-            EventSystem.Instance.Subscibe("killed_boss_3", new Action(() => { BossKilled("3"); }));
-            EventSystem.Instance.Subscibe("killed_boss_4", new Action(() => { BossKilled("4"); }));
-            EventSystem.Instance.Subscibe("killed_boss_surv", new Action(() => { BossKilled("surv"); }));
+            EventSystem.Instance.Subscribe("killed_boss_1", new Action(() => { BossKilled("1"); }));
+            EventSystem.Instance.Subscribe("killed_boss_2", new Action(() => { BossKilled("2"); }));
+            EventSystem.Instance.Subscribe("killed_boss_3", new Action(() => { BossKilled("3"); }));
+            EventSystem.Instance.Subscribe("killed_boss_4", new Action(() => { BossKilled("4"); }));
+            EventSystem.Instance.Subscribe("killed_boss_surv", new Action(() => { BossKilled("surv"); }));
 
-            EventSystem.Instance.Subscibe("easter_egg_1", new Action(() => { EasterEgg(1); }));
-            EventSystem.Instance.Subscibe("easter_egg_2", new Action(() => { EasterEgg(2); }));
-            EventSystem.Instance.Subscibe("easter_egg_3", new Action(() => { EasterEgg(3); }));
-            EventSystem.Instance.Subscibe("easter_egg_4", new Action(() => { EasterEgg(4); }));
+            EventSystem.Instance.Subscribe("easter_egg_1", new Action(() => { EasterEgg(1); }));
+            EventSystem.Instance.Subscribe("easter_egg_2", new Action(() => { EasterEgg(2); }));
+            EventSystem.Instance.Subscribe("easter_egg_3", new Action(() => { EasterEgg(3); }));
+            EventSystem.Instance.Subscribe("easter_egg_4", new Action(() => { EasterEgg(4); }));
 
-            EventSystem.Instance.Subscibe("almost_out", new Action(() => { Achievement("almost_out"); }));
-            EventSystem.Instance.Subscibe("grisly_grotto", new Action(() => { Achievement("grisly_grotto"); }));
-            EventSystem.Instance.Subscibe("ghost_and", new Action(() => { Achievement("ghost_and"); }));
+            EventSystem.Instance.Subscribe("almost_out", new Action(() => { Achievement("almost_out"); }));
+            EventSystem.Instance.Subscribe("grisly_grotto", new Action(() => { Achievement("grisly_grotto"); }));
+            EventSystem.Instance.Subscribe("ghost_and", new Action(() => { Achievement("ghost_and"); }));
         }
 
         private void FinishGame(bool survive)

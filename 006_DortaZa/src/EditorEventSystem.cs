@@ -13,7 +13,7 @@ namespace DortaZa
         {
         }
 
-        public override int Subscibe(string eventId, Action clbk)
+        public override int Subscribe(string eventId, Action clbk)
         {
             return 0;
         }

@@ -81,7 +81,7 @@ namespace DortaZa
         /// <summary>
         /// Unknown event names are added on first subscribe. Ids are unique until Clear.
         /// </summary>
-        public virtual int Subscibe(String eventId, Action clbk)
+        public virtual int Subscribe(String eventId, Action clbk)
         {
             if (!callbacks.TryGetValue(eventId, out var lst))
             {

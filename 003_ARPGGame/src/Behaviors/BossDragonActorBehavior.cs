@@ -154,7 +154,7 @@ namespace ARPGGame.Behaviors
             bossActivated = false;
             // Bosses share one named event, so activating any boss activates every dragon
             // subscribed to it.
-            EventSystem.Instance.Subscibe("Activate Boss", ActivateBoss);
+            EventSystem.Instance.Subscribe("Activate Boss", ActivateBoss);
         }
 
         private void ActivateBoss()

@@ -73,7 +73,7 @@ namespace ARPGGame.Behaviors
 			lookRange = obj.Get("max-range").GetFloat();
 			bossActivated = false;
 			// The boss stays static and idle until this event fires, or until net damage fires it.
-			EventSystem.Instance.Subscibe("Activate Boss", ActivateBoss);
+			EventSystem.Instance.Subscribe("Activate Boss", ActivateBoss);
 		}
 		void ActivateBoss() {
 			if (!actor.IsDisposed) {

@@ -112,7 +112,7 @@ namespace ARPGGame.Behaviors
             bossActivated = false;
             // Another boss or a script can wake this one through the shared event as well as
             // through damage.
-            EventSystem.Instance.Subscibe("Activate Boss", ActivateBoss);
+            EventSystem.Instance.Subscribe("Activate Boss", ActivateBoss);
         }
 
         void ActivateBoss()

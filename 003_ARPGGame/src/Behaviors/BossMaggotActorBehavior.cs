@@ -82,7 +82,7 @@ namespace ARPGGame.Behaviors
             bossActivated = false;
 
             // Every boss instance subscribes, so one boss being hit wakes all of them.
-            EventSystem.Instance.Subscibe("Activate Boss", this.ActivateBoss);
+            EventSystem.Instance.Subscribe("Activate Boss", this.ActivateBoss);
         }
 
         private void ActivateBoss()

@@ -77,7 +77,7 @@ namespace ARPGGame.Behaviors
 			OthersHp = 0;
 			bossActivated = false;
 
-			EventSystem.Instance.Subscibe("Activate Boss", ActivateBoss);
+			EventSystem.Instance.Subscribe("Activate Boss", ActivateBoss);
 		}
 
 		void ActivateBoss()

@@ -21,7 +21,7 @@ namespace DortaZa.WorldObjects.ScriptNodes
 		public override void Initialize(WorldNode world)
 		{
 			subscribedEvent = (string)Parameters[0].Value;
-			callbackId = EventSystem.Instance.Subscibe(subscribedEvent, Execute);
+			callbackId = EventSystem.Instance.Subscribe(subscribedEvent, Execute);
 		}
 
 		protected override void OnDestroy(WorldNodeLeaf worldNode)
