@@ -811,15 +811,15 @@ namespace ARPGGame
                 var cp = new Vector2(camera.X - ox, camera.Y - oy);
                 // The visible range is widened by a full camera size on each side and clamped to
                 // the grid bounds. With polyscale 1, grid cells map one to one onto world units.
-                int bx = (int)Math.Max((cp.X - camera.W) / polyscale, 0);
-                int by = (int)Math.Max((cp.Y - camera.H) / polyscale, 0);
-                int by_ = (int)Math.Min((cp.X + camera.W + 1) / polyscale, worldW);
-                int bx_ = (int)Math.Min((cp.Y + camera.H + 1) / polyscale, worldH);
+                int startX = (int)Math.Max((cp.X - camera.W) / polyscale, 0);
+                int startY = (int)Math.Max((cp.Y - camera.H) / polyscale, 0);
+                int endX = (int)Math.Min((cp.X + camera.W + 1) / polyscale, worldW);
+                int endY = (int)Math.Min((cp.Y + camera.H + 1) / polyscale, worldH);
 
                 this.drawer.Begin(null, BlendMode.AlphaBlend);
-                for (int x = bx; x < by_; ++x)
+                for (int x = startX; x < endX; ++x)
                 {
-                    for (int y = by; y < bx_; ++y)
+                    for (int y = startY; y < endY; ++y)
                     {
                         var val = Pathfinder.Instance.worldGrid[x, y];
                         var pos = new Vector2(ox + x * polyscale + 0.05f, oy + y * polyscale + 0.05f);

@@ -52,8 +52,8 @@ namespace ARPGGame
             }
             MasterServerCommunicator.ReportLobby(delegate(string ip)
             {
-                GameBase @instance = GameBase.Instance;
-                Menus.LobbyMenu lobbyMenu = (@instance != null) ? @instance.GetMenu<Menus.LobbyMenu>() : null;
+                GameBase game = GameBase.Instance;
+                Menus.LobbyMenu lobbyMenu = (game != null) ? game.GetMenu<Menus.LobbyMenu>() : null;
                 if (lobbyMenu != null)
                 {
                     lobbyMenu.hostIp = ip;

@@ -197,14 +197,14 @@ namespace ARPGGame
                         nameValueCollection.Add("act", act);
                         nameValueCollection.Add("level", level);
                         byte[] bytes = webClient.UploadValues(MasterServerCommunicator.masterServer + "host_game.php", "POST", nameValueCollection);
-                        string @string = Encoding.ASCII.GetString(bytes);
-                        string[] array = @string.Split(new char[] { ' ' });
+                        string reply = Encoding.ASCII.GetString(bytes);
+                        string[] words = reply.Split(new char[] { ' ' });
                         // Needs at least the "s:" marker and one more space-separated word.
-                        if (array.Length >= 2 && array[0] == "s:")
+                        if (words.Length >= 2 && words[0] == "s:")
                         {
                             responses.Enqueue(delegate()
                             {
-                                onReportedLobby(array[1]);
+                                onReportedLobby(words[1]);
                             });
                         }
                     }
@@ -319,12 +319,12 @@ namespace ARPGGame
                     using (StreamReader streamReader = new StreamReader(webResponse.GetResponseStream()))
                     {
                         string text = streamReader.ReadLine();
-                        string[] array = text.Split(new char[] { ' ' });
-                        if (array.Length >= 2 && array[0] == "s:")
+                        string[] words = text.Split(new char[] { ' ' });
+                        if (words.Length >= 2 && words[0] == "s:")
                         {
                             responses.Enqueue(delegate()
                             {
-                                onGetIP(array[1]);
+                                onGetIP(words[1]);
                             });
                         }
                     }

@@ -318,16 +318,16 @@ namespace ARPGGame
                     if (x < 0 || x >= Width || y < 0 || y >= Height)
                         continue;
                     Point p = new Point(x, y);
-                    char world = worldGrid[x, y];
+                    char cell = worldGrid[x, y];
                     // Cells are marked closed when first queued, not when expanded, so the first
                     // route to reach a cell is kept even if a cheaper one turns up later.
-                    if (world <= 1 || closed[p.X, p.Y] == true)
+                    if (cell <= 1 || closed[p.X, p.Y] == true)
                         continue;
 
                     // The first four directions are straight moves costing 10; diagonals cost 14,
                     // about 10 times the square root of 2.
                     int g = (i < 4) ? 10 : 14;
-                    if (world == 3)
+                    if (cell == 3)
                         g *= 2;
                     g += q.CostG;
                     PathPt next = PathPt(q, g, Math.Abs(p.X - end.X) + Math.Abs(p.Y - end.Y), p, i);

@@ -838,15 +838,15 @@ namespace ARPGGame.Menus
 			int i = 0;
 			do
 			{
-				bool fail = true;
+				bool free = true;
 				for (int j = 0; j < slots.Length; j++)
 				{
 					if (j == slot)
 						continue;
 					if (slots[j] != null && slots[slot].PlayerClass == slots[j].PlayerClass && slots[j].PlayerClassVariation == list[i])
-						fail = false;
+						free = false;
 				}
-				if (fail)
+				if (free)
 				{
 					slots[slot].PlayerClassVariation = list[i];
 					Network.SendToAll("SetClassVariation", slot, list[i]);

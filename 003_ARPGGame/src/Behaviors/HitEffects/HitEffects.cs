@@ -506,7 +506,7 @@ namespace ARPGGame.Behaviors.HitEffects
                 dir.Y = foundObj.Position.Y - pos.Y;
                 dir.Normalize();
 
-                float distToWall = 0;
+                float dist = 0;
                 bool hit = false;
 
                 RaycastResult result = PhysicsSystem.RayCastTo(pos.X, pos.Y, pos.X + dir.X * splash, pos.Y + dir.Y * splash);
@@ -515,16 +515,16 @@ namespace ARPGGame.Behaviors.HitEffects
                 if (result.HitBody == foundObj.PhysicsBody)
                 {
                     hit = true;
-                    distToWall = (pos - result.HitPosition).Length;
+                    dist = (pos - result.HitPosition).Length;
                     // A third of a unit is subtracted so bodies close to the centre count as right
                     // at it.
-                    distToWall = Math.Max(0, distToWall - 0.33f);
+                    dist = Math.Max(0, dist - 0.33f);
                 }
 
                 if (hit)
                 {
-                    bool isEnemy = foundObj is WorldActor;
-                    if (isEnemy)
+                    bool isActor = foundObj is WorldActor;
+                    if (isActor)
                     {
                         // Actors sharing the owner's category are spared; objects that are not
                         // actors are never skipped for category.
@@ -537,11 +537,11 @@ namespace ARPGGame.Behaviors.HitEffects
                     {
                         // Damage drops linearly to half at the edge. With dmg 10 and a distance of
                         // 1: 1/2/2 = 0.25, so 7 damage; it is always at least 1.
-                        float percentDistSqd = distToWall / splash / 2;
-                        int dmgMul = Math.Max(1, (int)((1 - percentDistSqd) * dmg));
-                        if (foundObj.Hit(owner, dmgMul, null))
+                        float distFraction = dist / splash / 2;
+                        int splashDmg = Math.Max(1, (int)((1 - distFraction) * dmg));
+                        if (foundObj.Hit(owner, splashDmg, null))
                         {
-                            if (isEnemy)
+                            if (isActor)
                             {
                                 if (wOwner != null)
                                     wOwner.OnKill();

@@ -466,13 +466,13 @@ namespace ARPGGame.Behaviors.Players
                         // Adding 1000 instead of assigning it keeps the nova at one burst per
                         // second even when a frame runs past the tick.
                         comboNovaTick += 1000;
-                        int healAmnt3;
+                        int novaDamage;
                         // The nova damage uses damageMul without the combo's 1.4 bonus.
                         // comboActive is cleared just for this read and then restored, so the
                         // timer keeps running.
                         int oldActive = comboActive;
                         comboActive = 0;
-                        healAmnt3 = (int)(damageMul * comboNovaDamage);
+                        novaDamage = (int)(damageMul * comboNovaDamage);
                         comboActive = oldActive;
                         
                         WorldNode node = EnemyHiveMind.Instance.BaseWorld.GetContainerAtDepth(actor.Position.X, actor.Position.Y, 0);
@@ -481,7 +481,7 @@ namespace ARPGGame.Behaviors.Players
                             // The projectiles are spread evenly around a full circle. With 8 parts
                             // they go out 45 degrees apart, starting at angle 0.
                             float angle = (float)Math.PI * 2 / comboNovaParts * i;
-                            WorldProjectile proj = comboNovaProjectile.Produce(actor, actor.Position, 1.0f, false, healAmnt3);
+                            WorldProjectile proj = comboNovaProjectile.Produce(actor, actor.Position, 1.0f, false, novaDamage);
                             proj.SetDirection((float)Math.Cos(angle), (float)Math.Sin(angle));
                             node.Place(proj.Position.X, proj.Position.Y, proj, false);
                         }

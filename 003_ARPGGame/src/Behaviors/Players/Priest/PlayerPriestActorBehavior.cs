@@ -288,13 +288,12 @@ namespace ARPGGame.Behaviors.Players.Priest
 					// Five parallel rays, the centre and two offsets each side along the
 					// perpendicular, widen the hit line so thin targets between rays are not
 					// missed. The closest hit among them wins.
-					float[] pushFwds = new float[] { 0f, -0.1f, 0.1f, -0.2f, 0.2f };
+					float[] sides = new float[] { 0f, -0.1f, 0.1f, -0.2f, 0.2f };
 					List<RaycastResult> resultsAll = new List<RaycastResult>();
-					foreach(float pushFwd in pushFwds)
+					foreach(float side in sides)
 					{
 						//Determine coords
-						float pf = (float)pushFwd;
-						RaycastResult result = PhysicsSystem.RayCastToWithIgnore(p1.X + off.X * pf, p1.Y + off.Y * pf, p2.X + off.X * pf, p2.Y + off.Y * pf, BeamIgnoreFunc);
+						RaycastResult result = PhysicsSystem.RayCastToWithIgnore(p1.X + off.X * side, p1.Y + off.Y * side, p2.X + off.X * side, p2.Y + off.Y * side, BeamIgnoreFunc);
 
 						//Only add ones that hit something
 						if(result.Hit)
@@ -531,13 +530,12 @@ namespace ARPGGame.Behaviors.Players.Priest
 
 			//Use additional attack lines
 			Vector2 off = new Vector2(-lookDir.Y, lookDir.X);
-			float[] pushFwds = new float[] { 0f, -0.1f, 0.1f, -0.2f, 0.2f };
+			float[] sides = new float[] { 0f, -0.1f, 0.1f, -0.2f, 0.2f };
 			List<RaycastResult> resultsAll = new List<RaycastResult>();
-			foreach (float pushFwd in pushFwds)
+			foreach (float side in sides)
 			{
 				//Determine coords
-				float pf = (float)pushFwd;
-				RaycastResult result = PhysicsSystem.RayCastToWithIgnore(pos1.X + off.X * pf, pos1.Y + off.Y * pf, pos2.X + off.X * pf, pos2.Y + off.Y * pf, SmiteIgnoreFunc);
+				RaycastResult result = PhysicsSystem.RayCastToWithIgnore(pos1.X + off.X * side, pos1.Y + off.Y * side, pos2.X + off.X * side, pos2.Y + off.Y * side, SmiteIgnoreFunc);
 
 				//Only add ones that hit something
 				if(result.Hit)
