@@ -820,7 +820,7 @@ namespace ARPGGame
 
         public void Update(int ms)
         {
-            using (var prof2 = Profiler.Profiler.ProfileScope("Update"))
+            using (Profiler.Profiler.ProfileScope("Update"))
             {
                 // msReal keeps the true frame time, so menus still animate while the game is
                 // paused.

@@ -95,8 +95,8 @@ namespace ARPGGame
             svGame.Set("networked", Network.Enabled);
 
             SObject svSpawnPos = new SObject();
-            svSpawnPos.Set("x", (float)game.spawnPos.X);
-            svSpawnPos.Set("y", (float)game.spawnPos.Y);
+            svSpawnPos.Set("x", game.spawnPos.X);
+            svSpawnPos.Set("y", game.spawnPos.Y);
             svGame.Set("spawn-pos", svSpawnPos);
 
             // FileMode.Create replaces any existing save with the same name.

@@ -52,7 +52,7 @@ namespace ARPGGame.ScriptNodes
             // Stores the choice as its index in modifiers, so the order of that array is part of
             // the saved format.
             res.Set("mod", (SValue)ToggleElement.StateFromString((string)Parameters[0].Value, modifiers));
-            res.Set("value", (float)(float)Parameters[1].Value);
+            res.Set("value", (float)Parameters[1].Value);
             return res;
         }
     }

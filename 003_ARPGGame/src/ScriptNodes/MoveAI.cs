@@ -92,7 +92,7 @@ namespace ARPGGame.ScriptNodes
             SObject res = new SObject();
             res.Set("actors", WorldObjectScriptNodeParameter.Serialize((WorldObjectScriptNodeParameter)Parameters[0]));
             res.Set("target", WorldObjectScriptNodeParameter.Serialize((WorldObjectScriptNodeParameter)Parameters[1]));
-            res.Set("break-range", (float)(float)Parameters[2].Value);
+            res.Set("break-range", (float)Parameters[2].Value);
             return res;
         }
     }

@@ -153,7 +153,7 @@ namespace ARPGGame.ScriptNodes
             SObject save = new SObject();
             save.Set("type", "moveai");
             save.Set("path", movePath.Save());
-            save.Set("break-rng", (float)breakRange);
+            save.Set("break-rng", breakRange);
             return save;
         }
 

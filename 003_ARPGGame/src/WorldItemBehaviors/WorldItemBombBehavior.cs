@@ -63,7 +63,7 @@ namespace ARPGGame.WorldItemBehaviors
             //Optionals
 
             SValue v = p.Get("dmg");
-            dmg = v.Type == SValueType.Integer ? (int)v.GetInteger() : 0;
+            dmg = v.Type == SValueType.Integer ? v.GetInteger() : 0;
             v = p.Get("splash");
             splash = v.Type == SValueType.Float ? v.GetFloat() : 0;
             v = p.Get("dmg-all");

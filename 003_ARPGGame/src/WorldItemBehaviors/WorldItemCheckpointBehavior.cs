@@ -100,7 +100,7 @@ namespace ARPGGame.WorldItemBehaviors
             }
             reactivateTimer = 500;
             sound.Play3D(item.Position, false, -1);
-            GameHUD hud = (GameHUD)GameBase.Instance.GetMenu<GameHUD>();
+            GameHUD hud = GameBase.Instance.GetMenu<GameHUD>();
             if (hud != null)
             {
                 hud.SetAnnounceText(LanguageManager.Get("active-checkpoint"), 2500, AnnounceTextType.SystemText);

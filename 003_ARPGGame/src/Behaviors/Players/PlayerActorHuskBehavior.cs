@@ -323,7 +323,7 @@ namespace ARPGGame.Behaviors.Players {
         potParticle = GameBase.Instance.resources.GetResource<Sprite>("effects/particles.xml:potion_damage");
       }
       if (potParticle != null) {
-        potionParticles = ParticleSystem.Instance.SpawnParticleSpawner(actor.Position, 0.33f, potParticle, -Vector2.UnitY, 0.0f, 0.2f, (int)potionTimer, 15);
+        potionParticles = ParticleSystem.Instance.SpawnParticleSpawner(actor.Position, 0.33f, potParticle, -Vector2.UnitY, 0.0f, 0.2f, potionTimer, 15);
       }
     }
 

@@ -1471,7 +1471,7 @@ namespace ARPGGame.Behaviors.Enemies.Composite
                         CompositeActorBehavior.CompositeActorBehaviorSkill.PlayEffect(this.effect, pos);
                         // Three values per summon: node id, x, y. NetSyncDo reads them in the same
                         // order.
-                        arr.AddLast(t.NodeId); arr.AddLast((float)pos.X); arr.AddLast((float)pos.Y);
+                        arr.AddLast(t.NodeId); arr.AddLast(pos.X); arr.AddLast(pos.Y);
                     }
                 }
                 Network.SendToAll("CompositeActorDoSkillData", this.actor.NodeId, this.SkillId,

@@ -210,16 +210,16 @@ namespace ARPGGame.Behaviors.Players.Knight
 							if (player.Dead || player.FullHealth || player.Actor == null)
 								continue;
 
-							var visualCenter = (player.Actor as WorldObject).Position + HealOffset;
+							var visualCenter = player.Actor.Position + HealOffset;
 							
 							var diff = visualCenter - this.actor.Position;
 							if (diff.LengthSquared > HealRange * HealRange)
 								continue;
 
 							this.pSpawners[pInd].Enabled = true;
-							this.pSpawners[pInd].Position = (player.Actor as WorldObject).Position; // We want the heal range visual in the center
+							this.pSpawners[pInd].Position = player.Actor.Position; // We want the heal range visual in the center
 
-							WorldDrawer.AddHitText((player.Actor as WorldObject).Position + new Vector2(0, -0.9f), this.healAmount.ToString(CultureInfo.InvariantCulture), HitTextType.PlayerHealed);
+							WorldDrawer.AddHitText(player.Actor.Position + new Vector2(0, -0.9f), this.healAmount.ToString(CultureInfo.InvariantCulture), HitTextType.PlayerHealed);
 
 							Network.SendToAll("ShowPlayerHealed", player.PeerID, this.healAmount);
 

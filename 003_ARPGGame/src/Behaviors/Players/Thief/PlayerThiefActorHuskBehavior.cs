@@ -77,7 +77,7 @@ namespace ARPGGame.Behaviors.Players.Thief
         {
             StopCharge();
             attacking = 1;
-            attacking = (int)Sprite.Length;
+            attacking = Sprite.Length;
             Sprite.Reset();
             var effPos = new Vector2(actor.Position.X, actor.Position.Y + 0.01f);
             // The nonzero value is set before Sprite is read, so Length and Reset apply to

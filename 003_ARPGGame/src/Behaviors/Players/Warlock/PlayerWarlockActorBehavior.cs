@@ -210,7 +210,7 @@ namespace ARPGGame.Behaviors.Players.Warlock
                             // Same ordering as the attack: casting becomes nonzero first, so
                             // Sprite switches to the cast animation before its Length is read.
                             casting = 1;
-                            casting = (int) Sprite.Length;
+                            casting = Sprite.Length;
                             Sprite.Reset();
                             Network.SendToAll("WarlockLightning", lookDir);
                             cast = true;
@@ -226,7 +226,7 @@ namespace ARPGGame.Behaviors.Players.Warlock
                                 ShootNova(actor, stealProj, poisonParticle, stealDur, (int)(stealDmg*damageMul), (int)(stealHp*damageMul));
                                 stealSnd.Play3D(actor.Position, false);
                                 casting = 1;
-                                casting = (int) Sprite.Length;
+                                casting = Sprite.Length;
                                 Sprite.Reset();
                                 Network.SendToAll("WarlockNova");
                                 cast = true;
@@ -239,7 +239,7 @@ namespace ARPGGame.Behaviors.Players.Warlock
                     {
                         PlayerInfo.Mana -= stormCost;
                         casting = 1;
-                        casting = (int)Sprite.Length;
+                        casting = Sprite.Length;
                         Sprite.Reset();
                         EnemyHiveMind.Instance.BaseWorld.Place(actor.Position.X, actor.Position.Y, new WarlockLightningStorm(actor.Position, actor, lightningParticle, stormDur, stormDmg),
                                                                false);
@@ -285,7 +285,7 @@ namespace ARPGGame.Behaviors.Players.Warlock
         public override void Attack(WorldActor actor)
         {
             attacking = 1;
-            attacking = (int)Sprite.Length;
+            attacking = Sprite.Length;
             Sprite.Reset();
             Network.SendToAll("PlayerAttack", lookDir);
             attackSnd.Play3D(actor.Position, false);
