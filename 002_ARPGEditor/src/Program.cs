@@ -60,7 +60,7 @@ namespace ARPGEditor
             SDL.SDL_Init(SDL.SDL_INIT_VIDEO);
             // A hidden 100x100 window exists only so an OpenGL context can be created before the
             // editor form opens.
-            IntPtr window = SDL.SDL_CreateWindow("HE", 805240832, 805240832, 100, 100, SDL.SDL_WindowFlags.SDL_WINDOW_OPENGL | SDL.SDL_WindowFlags.SDL_WINDOW_HIDDEN);
+            IntPtr window = SDL.SDL_CreateWindow("HE", SDL.SDL_WINDOWPOS_CENTERED, SDL.SDL_WINDOWPOS_CENTERED, 100, 100, SDL.SDL_WindowFlags.SDL_WINDOW_OPENGL | SDL.SDL_WindowFlags.SDL_WINDOW_HIDDEN);
             IntPtr context = SDL.SDL_GL_CreateContext(window);
 
             settings.InfoTextFunc = delegate(WorldNode world, StringBuilder infoText)

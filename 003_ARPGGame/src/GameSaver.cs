@@ -208,7 +208,7 @@ namespace ARPGGame
             GamePlayers players = GamePlayers.Load(svGame.Get("players"), 0, !networked);
 
             if (networked) {
-                Network.HostGame("Hammerwatch", 9995, game.OnDisconnect);
+                Network.HostGame(LobbyMenu.NetworkID, LobbyMenu.port, game.OnDisconnect);
                 MasterServerCommunicator.GetIP((ip) => SteamManager.SetJoinable(ip, SteamManager.Steam.SteamID));
         
                 // Set all clients to be disconnected - the ones that rejoin will have to load or reset their characters

@@ -1010,7 +1010,7 @@ namespace ARPGGame.Menus
 							pId = int.Parse(w.Parent.Parent.Parent.Id.Substring(4), CultureInfo.InvariantCulture);
 						
 						var cls = (int)(slots[pId].PlayerClass) + 1;
-						cls %= 6;
+						cls %= (int)PlayerClass.NUM_CLASSES;
 						ChangeClass(pId, (PlayerClass)cls);
 						Network.SendToAll("ChangeClass", cls);
 						RefreshSlots();

@@ -155,7 +155,7 @@ namespace ARPGGame.Menus {
                     return w => {
                         // Cycles through the first six PlayerClass values, wrapping from index 5
                         // back to 0.
-                        cClass = (PlayerClass) (((int) cClass + 1) % 6);
+                        cClass = (PlayerClass) (((int) cClass + 1) % (int) PlayerClass.NUM_CLASSES);
                         RefreshCampaignScreen();
                     };
                 case "start":

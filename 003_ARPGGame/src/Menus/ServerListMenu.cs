@@ -166,7 +166,7 @@ namespace ARPGGame.Menus {
                 // Pinging is prepared on port 9995 only once; if the socket cannot be opened no
                 // fetch happens and the list stays as it was.
                 if (!Network.Enabled)
-                    Network.PrepareServerPinging("Hammerwatch", 9995);
+                    Network.PrepareServerPinging(LobbyMenu.NetworkID, LobbyMenu.port);
             } catch (SocketException) {
                 return;
             }
@@ -178,7 +178,7 @@ namespace ARPGGame.Menus {
                 // Pings are sent for every fetched server; replies come back through
                 // GotServerPing.
                 foreach (ServerSlot server in servers)
-                    Network.PingServer(server.SteamID, server.IP, 9995, GotServerPing);
+                    Network.PingServer(server.SteamID, server.IP, LobbyMenu.port, GotServerPing);
 
                 RefreshSlots();
             };
@@ -200,7 +200,7 @@ namespace ARPGGame.Menus {
                     // second ping; the later reply is the one shown.
                     if (steamId != 0 && !slot.DoneFirstPing) {
                         slot.DoneFirstPing = true;
-                        Network.PingServer(slot.SteamID, slot.IP, 9995, GotServerPing);
+                        Network.PingServer(slot.SteamID, slot.IP, LobbyMenu.port, GotServerPing);
                     } else {
                         // Capped at 9999 so the text fits the ping column.
                         slot.Ping = Math.Min(9999, ping);
