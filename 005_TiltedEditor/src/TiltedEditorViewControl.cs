@@ -994,16 +994,14 @@ namespace TiltedEditor
                     float ssPieceWidth = pieceWidth / cam.ScaleFact;
                     float ssPieceHeight = pieceHeight / cam.ScaleFact;
 
-                    // Despite the names, vertPieces counts tile columns across the width and
-                    // horiPieces counts tile rows. The index runs row-major: column = index %
-                    // vertPieces, row = index / vertPieces.
-                    int vertPieces = (int)Math.Ceiling(screenshotBounds.Value.Width / ssPieceWidth);
-                    int horiPieces = (int)Math.Ceiling(screenshotBounds.Value.Height / ssPieceHeight);
+                    // The index runs row-major: column = index % columns, row = index / columns.
+                    int columns = (int)Math.Ceiling(screenshotBounds.Value.Width / ssPieceWidth);
+                    int rows = (int)Math.Ceiling(screenshotBounds.Value.Height / ssPieceHeight);
 
                     if (screenShotPieceIndex > -1)
                     {
-                        int xOffset = ((screenShotPieceIndex % vertPieces) * pieceWidth);
-                        int yOffset = ((screenShotPieceIndex / vertPieces) * pieceHeight);
+                        int xOffset = ((screenShotPieceIndex % columns) * pieceWidth);
+                        int yOffset = ((screenShotPieceIndex / columns) * pieceHeight);
 
                         // Edge tiles are clipped to the image size. If rounding makes the bounds
                         // need an extra tile, h can be 0 or negative, and the readback is skipped.
@@ -1049,7 +1047,7 @@ namespace TiltedEditor
                         // Once the last column of a tile row has been filled, the whole band is
                         // streamed to the PNG. This lets the full image be written without holding
                         // it all in memory.
-                        if ((screenShotPieceIndex % vertPieces) == vertPieces - 1)
+                        if ((screenShotPieceIndex % columns) == columns - 1)
                         {
                             for (int y = 0; y < h; ++y)
                             {
@@ -1059,17 +1057,17 @@ namespace TiltedEditor
                     }
 
                     ++screenShotPieceIndex;
-                    int currentVert = screenShotPieceIndex % vertPieces;
-                    int currentHori = screenShotPieceIndex / vertPieces;
+                    int currentColumn = screenShotPieceIndex % columns;
+                    int currentRow = screenShotPieceIndex / columns;
 
 
                     // The camera moves here, so the next frame renders the following tile before
                     // it is captured on the next paint.
-                    cam.MoveTopLeftTo(screenshotBounds.Value.X + ssPieceWidth * currentVert, screenshotBounds.Value.Y + ssPieceHeight * currentHori);
+                    cam.MoveTopLeftTo(screenshotBounds.Value.X + ssPieceWidth * currentColumn, screenshotBounds.Value.Y + ssPieceHeight * currentRow);
 
                     // After the last tile the file is closed, the camera resets to the origin, and
                     // capture ends by nulling screenshotBounds.
-                    if (screenShotPieceIndex >= horiPieces * vertPieces)
+                    if (screenShotPieceIndex >= rows * columns)
                     {
                         ssWriter.End();
                         ResetCameraPos();

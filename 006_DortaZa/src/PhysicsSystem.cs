@@ -70,8 +70,8 @@ namespace DortaZa {
 		/// touch PhysicsWorld until FinishStep returns, and FinishStep must follow every BeginStep.
 		/// </summary>
 		public void BeginStep(int ms) {
-			UpdateStep asd = PhysicsWorld.Step;
-			stepping = asd.BeginInvoke(ms, null, null);
+			UpdateStep step = PhysicsWorld.Step;
+			stepping = step.BeginInvoke(ms, null, null);
 		}
 
 		/// <summary>
@@ -381,8 +381,8 @@ namespace DortaZa {
             }
 		}
 		public static void QueryPoint(Vector2 pt, Action<WorldObject> foundObject) {
-			List<Fixture> fixures = PhysicsWorld.TestPointAll(pt);
-			foreach(Fixture f in fixures) {
+			List<Fixture> fixtures = PhysicsWorld.TestPointAll(pt);
+			foreach(Fixture f in fixtures) {
 				if(f.Body.UserData != null) {
 					foundObject((WorldObject)f.Body.UserData);
 				}

@@ -55,9 +55,9 @@ namespace DortaZa
         {
             // The new parent is centred on this node and sits one level deeper, with this node as
             // its starting child.
-            var ntw = new WorldNodeBranch(null, Center, Depth + 1, this);
-            Parent = ntw;
-            return ntw;
+            var parent = new WorldNodeBranch(null, Center, Depth + 1, this);
+            Parent = parent;
+            return parent;
         }
 
         public abstract WorldNode GetContainerAtDepth(float x, float y, int d = 0);

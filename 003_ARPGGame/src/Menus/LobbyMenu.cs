@@ -1019,7 +1019,7 @@ namespace ARPGGame.Menus
 					return delegate (Widget w)
 					{
 						int pId = int.Parse(w.Parent.Parent.Parent.Id.Substring(4), CultureInfo.InvariantCulture);
-						Network.DisconnectPlater(pId);
+						Network.DisconnectPlayer(pId);
 					};
 				case "start":
 					return delegate (Widget w)

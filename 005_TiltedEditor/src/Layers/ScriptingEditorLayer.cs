@@ -623,21 +623,21 @@ namespace TiltedEditor.Layers
 
             // This comes out null once two selected nodes differ. The box then shows
             // Indeterminate, and the CheckedChanged handler ignores that state.
-            bool? anyOff = null;
+            bool? commonEnabled = null;
             foreach (var item in selectedItems)
             {
                 bool val = ((BaseScriptNode)item).Enabled;
-                if (anyOff != null && anyOff.Value != val)
+                if (commonEnabled != null && commonEnabled.Value != val)
                 {
-                    anyOff = null;
+                    commonEnabled = null;
                     break;
                 }
                 else
-                    anyOff = val;
+                    commonEnabled = val;
             }
 
-            if (anyOff != null)
-                TiltedEditorForm.Instance.nodeEnabled.CheckState = anyOff.Value ? CheckState.Checked : CheckState.Unchecked;
+            if (commonEnabled != null)
+                TiltedEditorForm.Instance.nodeEnabled.CheckState = commonEnabled.Value ? CheckState.Checked : CheckState.Unchecked;
             else
                 TiltedEditorForm.Instance.nodeEnabled.CheckState = CheckState.Indeterminate;
 

@@ -71,7 +71,7 @@ namespace DortaZa.Audio
 				if (signature != "RIFF")
 					throw new NotSupportedException("Specified stream is not a wave file.");
 
-				int riff_chunck_size = reader.ReadInt32();
+				int riff_chunk_size = reader.ReadInt32();
 
 				string format = new string(reader.ReadChars(4));
 				if (format != "WAVE")

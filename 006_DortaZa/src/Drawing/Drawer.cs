@@ -111,25 +111,25 @@ namespace DortaZa.Drawing
         void FlushPipe()
         {
             // A null texture binds id 0, which unbinds any texture.
-            uint crpt = currTex == null ? 0 : currTex.GLId;
+            uint textureId = currTex == null ? 0 : currTex.GLId;
 
             switch (pType)
             {
                 case PrimitiveType.PositionTexCoordColorQuads:
                     SetGLStates(true, v2_1, v2_2, v4_1);
-                    GL.BindTexture(TextureTarget.Texture2D, crpt);
+                    GL.BindTexture(TextureTarget.Texture2D, textureId);
                     // Each counted primitive is four vertices for quads, three for triangles and
                     // two for lines. pCount is reset only after the draw.
                     GL.DrawArrays(BeginMode.Quads, 0, pCount * 4);
                     break;
                 case PrimitiveType.PositionTexCoordColorColorColorQuads:
                     SetGLStates(true, v2_1, v2_2, v3_1, v3_2, v3_3);
-                    GL.BindTexture(TextureTarget.Texture2D, crpt);
+                    GL.BindTexture(TextureTarget.Texture2D, textureId);
                     GL.DrawArrays(BeginMode.Quads, 0, pCount * 4);
                     break;
                 case PrimitiveType.PositionTexCoordColorDataQuads:
                     SetGLStates(true, v2_1, v2_2, v4_1, v3_1);
-                    GL.BindTexture(TextureTarget.Texture2D, crpt);
+                    GL.BindTexture(TextureTarget.Texture2D, textureId);
                     GL.DrawArrays(BeginMode.Quads, 0, pCount * 4);
                     break;
                 case PrimitiveType.PositionColorTriangles:
@@ -326,14 +326,14 @@ namespace DortaZa.Drawing
 
             const float nudge = 0;
 
-            // loc is a fixed scale of one, so the transform below is only a rotation about origin
+            // The scale is fixed at one, so the transform below is only a rotation about origin
             // followed by a move to pos.X and pos.Y.
-            Vector2 loc = new Vector2(1.0f, 1.0f);
+            Vector2 scale = new Vector2(1.0f, 1.0f);
             float a, b, c, d, tx, ty;
             float cos = (float)Math.Cos(radians), sin = (float)Math.Sin(radians);
-            a = cos * loc.X; b = sin * loc.X; c = -sin * loc.Y; d = cos * loc.Y;
-            tx = (-origin.X * cos) * loc.X + (origin.Y * sin) * loc.Y + pos.X;
-            ty = (-origin.Y * cos) * loc.Y + (-origin.X * sin) * loc.X + pos.Y;
+            a = cos * scale.X; b = sin * scale.X; c = -sin * scale.Y; d = cos * scale.Y;
+            tx = (-origin.X * cos) * scale.X + (origin.Y * sin) * scale.Y + pos.X;
+            ty = (-origin.Y * cos) * scale.Y + (-origin.X * sin) * scale.X + pos.Y;
 
             // The corners are the rotated local points (0,h), (w,h), (w,0) and (0,0). The texture
             // coordinates below are paired to match that order.
@@ -372,7 +372,7 @@ namespace DortaZa.Drawing
 
             #region Render shadow
 
-            Vector4 blue = new Vector4(1, 0, 0, 1), red = new Vector4(1, 1, 0, 1);
+            Vector4 baseColor = new Vector4(1, 0, 0, 1), extrudedColor = new Vector4(1, 1, 0, 1);
             // The shadow is pushed out along dir scaled by both shadow lengths. Each edge between
             // neighbouring points becomes a quad made of two triangles.
             dir *= shadow.ShadowLength * shadowLen;
@@ -383,17 +383,17 @@ namespace DortaZa.Drawing
                 v2_1[pCount * 3] = shadow.Positions[i] + origin + dir;
                 v2_1[pCount * 3 + 1] = shadow.Positions[i] + origin;
                 v2_1[pCount * 3 + 2] = shadow.Positions[i + 1] + origin + dir;
-                v4_1[pCount * 3] = red;
-                v4_1[pCount * 3 + 1] = blue;
-                v4_1[pCount * 3 + 2] = red;
+                v4_1[pCount * 3] = extrudedColor;
+                v4_1[pCount * 3 + 1] = baseColor;
+                v4_1[pCount * 3 + 2] = extrudedColor;
                 pCount++;
 
                 v2_1[pCount * 3] = shadow.Positions[i] + origin;
                 v2_1[pCount * 3 + 1] = shadow.Positions[i + 1] + origin;
                 v2_1[pCount * 3 + 2] = shadow.Positions[i + 1] + origin + dir;
-                v4_1[pCount * 3] = blue;
-                v4_1[pCount * 3 + 1] = blue;
-                v4_1[pCount * 3 + 2] = red;
+                v4_1[pCount * 3] = baseColor;
+                v4_1[pCount * 3 + 1] = baseColor;
+                v4_1[pCount * 3 + 2] = extrudedColor;
                 pCount++;
             }
 

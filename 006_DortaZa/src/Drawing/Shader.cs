@@ -13,8 +13,8 @@ namespace DortaZa.Drawing
     /// </summary>
     public class Shader : IDisposable
     {
-        int shdr;
-        int zf, zv;
+        int program;
+        int fragmentShader, vertexShader;
         Dictionary<string, int> paramPositions;
 
         public Shader(string name, StreamReader str)
@@ -47,39 +47,39 @@ namespace DortaZa.Drawing
             }
 
 
-            zv = GL.CreateShader(ShaderType.VertexShader);
-            zf = GL.CreateShader(ShaderType.FragmentShader);
+            vertexShader = GL.CreateShader(ShaderType.VertexShader);
+            fragmentShader = GL.CreateShader(ShaderType.FragmentShader);
 
-            GL.ShaderSource(zv, vertcode.ToString());
-            GL.ShaderSource(zf, fragcode.ToString());
-            GL.CompileShader(zv);
-            GL.CompileShader(zf);
+            GL.ShaderSource(vertexShader, vertcode.ToString());
+            GL.ShaderSource(fragmentShader, fragcode.ToString());
+            GL.CompileShader(vertexShader);
+            GL.CompileShader(fragmentShader);
 
             // A compile failure is logged as an error but does not stop linking, so a broken
             // shader still yields a program handle.
             int status;
 
-            GL.GetShader(zv, ShaderParameter.CompileStatus,
+            GL.GetShader(vertexShader, ShaderParameter.CompileStatus,
                 out status);
-            OutputShaderInfo(name + " - vertex", zv, status == 0);
+            OutputShaderInfo(name + " - vertex", vertexShader, status == 0);
 
-            GL.GetShader(zf, ShaderParameter.CompileStatus,
+            GL.GetShader(fragmentShader, ShaderParameter.CompileStatus,
                 out status);
-            OutputShaderInfo(name + " - fragment", zf, status == 0);
+            OutputShaderInfo(name + " - fragment", fragmentShader, status == 0);
 
-            shdr = GL.CreateProgram();
-            GL.AttachShader(shdr, zv);
-            GL.AttachShader(shdr, zf);
-            GL.LinkProgram(shdr);
+            program = GL.CreateProgram();
+            GL.AttachShader(program, vertexShader);
+            GL.AttachShader(program, fragmentShader);
+            GL.LinkProgram(program);
 
             paramPositions = new Dictionary<string, int>();
         }
 
-        static void OutputShaderInfo(string name, int shdr, bool error)
+        static void OutputShaderInfo(string name, int shader, bool error)
         {
             string info;
 
-            GL.GetShaderInfoLog(shdr, out info);
+            GL.GetShaderInfoLog(shader, out info);
 
             if (error)
                 ResourceContext.OutputError("SHADER ERROR", name + ":\n" + info);
@@ -92,15 +92,15 @@ namespace DortaZa.Drawing
 
         public void Dispose()
         {
-            // Setting shdr to zero makes a second Dispose do nothing.
-            if (shdr != 0)
+            // Setting program to zero makes a second Dispose do nothing.
+            if (program != 0)
             {
-                GL.DetachShader(shdr, zv);
-                GL.DetachShader(shdr, zf);
-                GL.DeleteShader(zv);
-                GL.DeleteShader(zf);
-                GL.DeleteProgram(shdr);
-                shdr = 0;
+                GL.DetachShader(program, vertexShader);
+                GL.DetachShader(program, fragmentShader);
+                GL.DeleteShader(vertexShader);
+                GL.DeleteShader(fragmentShader);
+                GL.DeleteProgram(program);
+                program = 0;
             }
         }
 
@@ -109,7 +109,7 @@ namespace DortaZa.Drawing
 
         public void Bind()
         {
-            GL.UseProgram(shdr);
+            GL.UseProgram(program);
         }
         public static void Unbind()
         {
@@ -127,7 +127,7 @@ namespace DortaZa.Drawing
 
             if (!paramPositions.TryGetValue(param, out r))
             {
-                r = GL.GetUniformLocation(shdr, param);
+                r = GL.GetUniformLocation(program, param);
                 paramPositions.Add(param, r);
             }
 

@@ -191,7 +191,7 @@ namespace DortaZa.Networking
             IsClient = false;
         }
 
-        public static void DisconnectPlater(int peerId)
+        public static void DisconnectPlayer(int peerId)
         {
             Peer peer;
             if (!peers.TryGetValue(peerId, out peer))

@@ -39,24 +39,24 @@ namespace DortaZa.WorldObjects.ScriptNodes
         public override void OnExecute()
         {
             int op = ToggleElement.StateFromString((string)Parameters[1].Value, modifiers);
-            int rnd = ToggleElement.StateFromString((string)Parameters[2].Value, roundings);
+            int rounding = ToggleElement.StateFromString((string)Parameters[2].Value, roundings);
 
             // Set, Add, Subtract and Multiply use integer arithmetic and wrap on overflow;
             // rounding applies only to Divide and Exponent.
             int val = (int)Parameters[3].Value;
 
-            Func<double, double> rndFunc;
-            switch (rnd)
+            Func<double, double> roundFunc;
+            switch (rounding)
             {
                 case 1:
-                    rndFunc = Math.Floor;
+                    roundFunc = Math.Floor;
                     break;
                 case 2:
-                    rndFunc = Math.Ceiling;
+                    roundFunc = Math.Ceiling;
                     break;
                 default:
                     // Math.Round uses banker's rounding, so 2.5 becomes 2.
-                    rndFunc = Math.Round;
+                    roundFunc = Math.Round;
                     break;
             }
 
@@ -82,12 +82,12 @@ namespace DortaZa.WorldObjects.ScriptNodes
                         // Divides in double so rounding is applied, e.g. 7 / 2 = 3.5 gives 4 with
                         // Nearest, 3 with Down. A value of 0 gives infinity or NaN before the int
                         // cast.
-                        variable.Value = (int)rndFunc(variable.Value / (double)val);
+                        variable.Value = (int)roundFunc(variable.Value / (double)val);
                         break;
                     case 5:
                         // A negative value gives a fraction, e.g. 2^-1 = 0.5, which Up turns into
                         // 1.
-                        variable.Value = (int)rndFunc(Math.Pow(variable.Value, val));
+                        variable.Value = (int)roundFunc(Math.Pow(variable.Value, val));
                         break;
                 }
             }
