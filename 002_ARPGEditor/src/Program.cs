@@ -184,7 +184,7 @@ namespace ARPGEditor
         {
             SValue val = param.Get(name);
             if (val.Type == SValueType.Integer)
-                return (int)val.GetInteger();
+                return val.GetInteger();
             else
                 return 0;
         }

@@ -79,7 +79,7 @@ namespace TiltedEditor
 			// WParam carries the virtual-key code for key messages; other messages yield
 			// meaningless keys that are never stored, since only key up/down branches write the
 			// table.
-			Keys key = ( Keys )( int )( IntPtr )m.WParam;
+			Keys key = ( Keys )( int )m.WParam;
 
 			// Key-up is recorded before the focus check so a key released while another control
 			// has focus is not left stuck as pressed.

@@ -39,9 +39,8 @@ namespace TiltedEditor {
 			sw.Cloud.CloudGetPublishedFileDetailsResult += this.Cloud_CloudGetPublishedFileDetailsResult;
 
 			{
-				Steam sw2 = DortaZa.SteamManager.Steam.SteamInstance;
 				int totalBytes, availableBytes;
-				bool hasQuota = sw2.Cloud.GetQuota(out totalBytes, out availableBytes);
+				bool hasQuota = sw.Cloud.GetQuota(out totalBytes, out availableBytes);
 				Console.WriteLine(hasQuota);
 			}
 
@@ -50,8 +49,7 @@ namespace TiltedEditor {
 			// This placeholder stays at index 0 while loading. Every path that ends loading
 			// removes item 0 and clears the flag.
 			this.workshopItems.Items.Add("Loading...");
-			Steam sw3 = DortaZa.SteamManager.Steam.SteamInstance;
-			sw3.Cloud.EnumerateUserSharedWorkshopFiles(sw3.User.GetSteamID(), 0, new string[0], new string[0]);
+			sw.Cloud.EnumerateUserSharedWorkshopFiles(sw.User.GetSteamID(), 0, new string[0], new string[0]);
 		}
 
 		private void Cloud_CloudGetPublishedFileDetailsResult(CloudGetPublishedFileDetailsResult value, bool ioFailure) {

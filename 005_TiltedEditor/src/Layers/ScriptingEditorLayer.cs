@@ -851,7 +851,7 @@ namespace TiltedEditor.Layers
                         num.ValueChanged += (s, e) =>
                         {
                             foreach (var item in selectedItems)
-                                ((BaseScriptNode)item).Parameters[tmpPi].Value = (float)(float)num.Value;
+                                ((BaseScriptNode)item).Parameters[tmpPi].Value = (float)num.Value;
                             TiltedEditorForm.Instance.AddHistory("Changed \"" + f.Name + "\"");
                         };
                         TiltedEditorForm.Instance.scriptPropertiesPanel.Controls.Add(label);

@@ -73,7 +73,7 @@ namespace DortaZa.Audio
 			}
 
 			rnd = new Random();
-			OggStreamer streamer = new OggStreamer(44100, 10);
+			new OggStreamer(44100, 10);
 			posSounds = new List<SoundInstancePosition>();
 			posSoundsToRemove = new List<SoundInstancePosition>();
 

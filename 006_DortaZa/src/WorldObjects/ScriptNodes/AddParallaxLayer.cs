@@ -72,10 +72,10 @@ namespace DortaZa.WorldObjects.ScriptNodes
             save.Set("sprite", (string)Parameters[0].Value);
             save.Set("layer", (int)Parameters[1].Value);
             save.Set("fade-in", (int)Parameters[2].Value);
-            save.Set("x-parallax", (float)((float)Parameters[3].Value));
-            save.Set("y-parallax", (float)((float)Parameters[4].Value));
-            save.Set("x-scroll", (float)((float)Parameters[5].Value));
-            save.Set("y-scroll", (float)((float)Parameters[6].Value));
+            save.Set("x-parallax", (float)Parameters[3].Value);
+            save.Set("y-parallax", (float)Parameters[4].Value);
+            save.Set("x-scroll", (float)Parameters[5].Value);
+            save.Set("y-scroll", (float)Parameters[6].Value);
             return save;
         }
 

@@ -78,7 +78,7 @@ namespace DortaZa.WorldObjects.ScriptNodes
 			param.Set("sound", (string)Parameters[0].Value);
 			param.Set("loop", (bool)Parameters[1].Value);
 			param.Set("play3d", (bool)Parameters[2].Value);
-			param.Set("range3d", (float)(float)Parameters[3].Value);
+			param.Set("range3d", (float)Parameters[3].Value);
 			return param;
 		}
 
