@@ -203,7 +203,7 @@ namespace DortaZa.Audio
 			// Update positional sounds
 			foreach (SoundInstancePosition psnd in posSounds)
 			{
-				if (psnd.Sound.Playing && Array.Exists(soundChannels, c => c.Sound == psnd.Sound))
+				if (psnd.Sound.Playing && psnd.Sound.channel.Sound == psnd.Sound)
 				{
 					Configure3D(psnd.Position, psnd.Range, psnd.Sound);
 				}
