@@ -600,7 +600,6 @@ namespace DortaZa.Drawing
             foreach (var pair in toDraw.Data)
             {
                 var tex = pair.Item1;
-                ConfigurePipe(PrimitiveType.PositionTexCoordColorQuads, tex);
 
                 foreach (var q in pair.Item2)
                 {
@@ -651,7 +650,6 @@ namespace DortaZa.Drawing
             foreach (var pair in text.Data)
             {
                 var tex = pair.Item1;
-                ConfigurePipe(PrimitiveType.PositionTexCoordColorQuads, tex);
 
                 foreach (var q in pair.Item2)
                 {
