@@ -79,6 +79,8 @@ namespace Tests
             game.Players[1].Money = 120;
             game.Players[1].Lives = 4;
             game.Players[0].AddKey(2);
+            game.Players[0].GiveUpgradePowerups(new SValue[] { "max-mana", 30 });
+            game.Players[0].Mana = 120;
             var svGame = new SObject();
             svGame.Set("players", game.Players.Save());
 
@@ -92,6 +94,7 @@ namespace Tests
             Assert.Equal(120, loaded[1].Money);
             Assert.Equal(4, loaded[1].Lives);
             Assert.Equal(1, loaded[0].GetKey(2));
+            Assert.Equal(120, loaded[0].Mana);
             Assert.True(loaded[1].IsLocalPlayer);
         }
 

@@ -456,6 +456,10 @@ namespace ARPGGame
 			// powerups below.
 			int variation = o.Get("class-variation").GetInteger();
 
+			var powerups = o.Get("upgrade-powerups");
+			if (powerups.Type == DortaZa.SValueType.Object)
+				sharedInfo.UpgradePowerups = powerups.GetObject();
+
 			PlayerTweakData tweak = new PlayerTweakData(o.Get("upgrades"));
 
 			PlayerInfo info = new PlayerInfo(o.Get("name").GetString(), sharedInfo, pc, variation, tweak, controlId, peerId, localPlayer);
@@ -471,10 +475,6 @@ namespace ARPGGame
 			// Deaths is optional in a save; when absent it stays 0.
 			if (deaths.Type == DortaZa.SValueType.Integer)
 				info.Deaths = deaths.GetInteger();
-
-			var powerups = o.Get("upgrade-powerups");
-			if (powerups.Type == DortaZa.SValueType.Object)
-				sharedInfo.UpgradePowerups = powerups.GetObject();
 
 			var statistics = o.Get("statistics");
 			info.Statistics.Load(statistics);
