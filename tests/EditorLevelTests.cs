@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Windows.Forms;
 using DortaZa;
 using DortaZa.WorldObjects;
@@ -108,6 +109,23 @@ namespace Tests
             Assert.Equal("items/coin.xml@5,1", Contents(Load(moved)));
             Assert.Equal("items/coin.xml@1,1", Contents(Load(spawned)));
             Assert.Equal("", Contents(Load(deleted)));
+        }
+
+        [Fact]
+        public void PlacingAndMovingSnapDownToTheCellThatHoldsThePosition()
+        {
+            // SnapToGrid reads the grid from the editor's form and view, which stand here without
+            // their windows.
+            var form = (TiltedEditorForm)FormatterServices.GetUninitializedObject(typeof(TiltedEditorForm));
+            form.gameView = (TiltedEditorViewControl)FormatterServices.GetUninitializedObject(typeof(TiltedEditorViewControl));
+            GC.SuppressFinalize(form);
+            GC.SuppressFinalize(form.gameView);
+            form.gameView.SetGridSize(1);
+            form.useGridToolStripMenuItem = new ToolStripMenuItem { Checked = true };
+            TiltedEditorForm.Instance = form;
+
+            Assert.Equal(new Vector2(-1, 2), TiltedEditorViewControl.SnapToGrid(new Vector2(-0.3f, 2.7f)));
+            Assert.Equal(new Vector2(-2, -3), TiltedEditorViewControl.SnapToGrid(new Vector2(-2, -3)));
         }
     }
 }

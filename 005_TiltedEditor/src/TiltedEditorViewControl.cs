@@ -886,7 +886,7 @@ namespace TiltedEditor
 
                             drawer.Begin();
                             // cam.X - cam.X % gridSize is the first grid line at or left of the
-                            // view, with the same sign caveat as SnapToGrid for negative X.
+                            // view, or for negative X the first at or right of it.
                             for (float sx = cam.X - (cam.X % gridSize);
                                  sx < cam.X + cam.W * cam.ScaleFact;
                                  sx += gridSize)
@@ -1018,7 +1018,9 @@ namespace TiltedEditor
                                 {
                                     // ReadPixels has its origin at the bottom-left, so the top h
                                     // rows of the window start at Height - h. Rows are then
-                                    // flipped by outY.
+                                    // flipped by outY. Rows are packed tightly to match the
+                                    // w * 3 byte stride of pieceData.
+                                    OpenTK.Graphics.OpenGL.GL.PixelStore(OpenTK.Graphics.OpenGL.PixelStoreParameter.PackAlignment, 1);
                                     OpenTK.Graphics.OpenGL.GL.ReadPixels(0, Height - h, w, h, OpenTK.Graphics.OpenGL.PixelFormat.Rgb, OpenTK.Graphics.OpenGL.PixelType.UnsignedByte,
                                         (IntPtr)p);
                                 }
@@ -1200,11 +1202,10 @@ namespace TiltedEditor
 			float y = pos.Y;
 
 			// C# % keeps the sign of the dividend, so x - x % grid truncates toward zero. Shifting
-			// negatives by one cell first makes them round down instead: with grid 1, -0.3 becomes
-			// -1.3, then -1.3 - (-0.3) = -1. An exact negative multiple moves one cell too far: -2
-			// becomes -3.
-			if (x < 0) x -= grid;
-			if (y < 0) y -= grid;
+			// negatives off the grid by one cell first makes them round down instead: with grid 1,
+			// -0.3 becomes -1.3, then -1.3 - (-0.3) = -1. An exact negative multiple stays: -2 is -2.
+			if (x < 0 && x % grid != 0) x -= grid;
+			if (y < 0 && y % grid != 0) y -= grid;
 
 			float originX = x - x % grid;
 			float originY = y - y % grid;
